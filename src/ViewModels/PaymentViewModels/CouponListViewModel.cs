@@ -1,0 +1,10 @@
+using Briletro.Data.Models;
+using Briletro.Repo.HelperModels;
+
+namespace Briletro.Repo.ViewModels.PaymentViewModels
+{
+    public class CouponListViewModel : CommonModel
+    {
+        public List<Coupon> CouponListInfo { get; set; }
+    }
+}

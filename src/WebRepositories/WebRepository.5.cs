@@ -1,0 +1,6 @@
+namespace Briletro.Repo.WebRepositories
+{
+    public partial class WebRepository : IWebRepository
+    {
+    }
+}
