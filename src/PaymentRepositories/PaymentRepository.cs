@@ -2,15 +2,9 @@ using Briletro.Data.Contexts;
 using Briletro.Data.Models;
 using Briletro.Repo.HelperModels.PaymentHelper;
 using Briletro.Repo.HelperModels.SignInHelpers;
-using Briletro.Repo.SendingMails;
 using Briletro.Repo.StaffRepositories;
 using Briletro.Repo.ViewModels;
-using Briletro.Repo.ViewModels.LeadViewModels;
-using Briletro.Repo.ViewModels.NotificationViewModels;
-using Briletro.Repo.ViewModels.OfficeViewModels;
 using Briletro.Repo.ViewModels.PaymentViewModels;
-using Briletro.Repo.ViewModels.StaffViewModels;
-using Briletro.Repo.ViewModels.TaxViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
@@ -51,9 +45,9 @@ namespace Briletro.Repo.PaymentRepositories
             using var transaction = await dbcon.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable);
             try
             {
-                var docResult = await dbcon.TaxReturnSigningTransactions.Select(_ => new DocumentViewModel { DocumentId = _.TaxTemplateId, OrderId = _.OrderId.ToString() }).ToListAsync();
+                var docResult = await dbcon.TaxReturnSigningTransactions.Select(_ => new DocumentViewModel { TemplateId = _.TaxTemplateId, OrderId = _.OrderId.ToString() }).ToListAsync();
 
-                objModel.Documents = docResult;
+                objModel.DocumentList = docResult;
                 objModel.FailureStatus = false;
                 objModel.StatusCode = 200;
 
@@ -75,9 +69,9 @@ namespace Briletro.Repo.PaymentRepositories
             using var transaction = await dbcon.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable);
             try
             {
-                var docResult = await dbcon.TaxReturnCompletedDocuments.Select(_ => new DocumentViewModel { DocumentId = _.TaxTemplateId, OrderId = _.OrderId.ToString() }).ToListAsync();
+                var docResult = await dbcon.TaxReturnCompletedDocuments.Select(_ => new DocumentViewModel { TemplateId = _.TaxTemplateId, OrderId = _.OrderId.ToString() }).ToListAsync();
 
-                objModel.Documents = docResult;
+                objModel.DocumentList = docResult;
                 objModel.FailureStatus = false;
                 objModel.StatusCode = 200;
 

@@ -1,8 +1,6 @@
 using Briletro.Data.Models;
 using Briletro.Repo.FileCabinetRepositories;
-using Briletro.Repo.HelperModels.CommonHelpers;
 using Briletro.Repo.HelperModels.EmailHelper;
-using Briletro.Repo.HelperModels.Enums;
 using Briletro.Repo.RequestRepositories;
 using Briletro.Repo.ViewModels;
 using Briletro.Repo.ViewModels.FileCabinetModels;
@@ -726,8 +724,7 @@ namespace Briletro.Repo.RequestRepositories
         public async Task<AzureFileListViewModel> GetOfficeFolders()
         {
             using var Transaction = await dbcon.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable);
-            AzureFileListViewModel getFolderModel = new AzureFileListViewModel();
-            getFolderModel.GuestInfo = new GuestUserList();
+            AzureFileListViewModel getFolderModel = new AzureFileListViewModel { GuestInfo = new GuestUserList() };
 
             try
             {

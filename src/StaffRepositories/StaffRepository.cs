@@ -18,7 +18,7 @@ using Action = Briletro.Data.Models.Action;
 
 namespace Briletro.Repo.StaffRepositories
 {
-    public class StaffRepository : IStaffRepository
+    public partial class StaffRepository : IStaffRepository
     {
         private readonly IConfiguration configuration;
         private readonly IFileCabinetRepository filerepo;

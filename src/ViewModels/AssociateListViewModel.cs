@@ -17,7 +17,7 @@ namespace Briletro.Repo.ViewModels
     /// </summary>
     public class AssociateList
     {
-        public SetupTeldeliaForClient SubClientInfo { get; set; }
+        public SetupLeafcloudForClient SubClientInfo { get; set; }
         public Staff ManagerInfo { get; set; }
         public Staff PartnerInfo { get; set; }
         public Office OfficeInfo { get; set; }

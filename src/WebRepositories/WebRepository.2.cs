@@ -1,8 +1,7 @@
-using Briletro.Data.BillingModels;
 using Briletro.Data.Models;
 using Briletro.Repo.HelperModels;
 using Briletro.Repo.ViewModels.WebAPIModels.WebhooksModel;
-using Briletro.Repo.Services;
+using Briletro.Repo.HelperModels.EmailHelper;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.Design;
 using System.Globalization;

@@ -9,7 +9,7 @@ using System.Net.Http.Headers;
 
 namespace Briletro.Repo.HelperModels.SignInHelpers
 {
-    public class SignInHelper : ISignInHelper
+    public partial class SignInHelper : ISignInHelper
     {
         private readonly DataContext dbcon;
         private readonly HttpClient _httpClient;

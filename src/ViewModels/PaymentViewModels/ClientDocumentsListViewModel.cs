@@ -30,5 +30,6 @@ namespace Briletro.Repo.ViewModels.PaymentViewModels
         public string RecipientDocName { get; set; }
         public string TransactionId { get; set; }
         public string SectionName { get; set; }
+        public string OrderId { get; set; }
     }
 }

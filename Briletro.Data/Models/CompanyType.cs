@@ -1,0 +1,7 @@
+namespace Briletro.Data.Models
+{
+    public class CompanyType
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Briletro.Data.Models
+{
+    public class ServiceByState
+    {
+        public int Id { get; set; }
+        public decimal RetailPrice { get; set; }
+        public int ServiceId { get; set; }
+        public int StateId { get; set; }
+        public string StateName { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Briletro.Repo.HelperModels.EmailHelper
+{
+    public interface IMailRepository
+    {
+        string SendEmail(Email objModel);
+        Task<string> Execute(Email objModel);
+    }
+}
