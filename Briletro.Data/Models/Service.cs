@@ -1,9 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Briletro.Data.Models
 {
     public class Service
     {
         public string BillTimeService { get; set; }
-        public string Category { get; set; }
+        public Category Category { get; set; }
         public int? CategoryId { get; set; }
         public string ClientTypeAssign { get; set; }
         public string Dept { get; set; }
@@ -33,8 +35,11 @@ namespace Briletro.Data.Models
         public string ServiceByState { get; set; }
         public string ServiceCost { get; set; }
         public string ServicePercentage { get; set; }
+        [NotMapped]
         public int StateId { get; set; }
+        [NotMapped]
         public string StateName { get; set; }
+        [NotMapped]
         public decimal StateRetailPrice { get; set; }
         public int Status { get; set; }
         public string Title { get; set; }

@@ -5,6 +5,7 @@
 // state folder (layout in StandIn.cs).
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.StaticFiles;
@@ -166,7 +167,7 @@ internal sealed class HttpStandIns
     private static Task GraphError(HttpContext c, int status, string code, string message) =>
         Json(c, status, new { error = new { code, message } });
 
-    // ---------- Azure AD sign-in as MSAL asks it: instance discovery, OpenID metadata, token ----------
+    // ---------- Azure AD sign-in as MSAL 4.92 asks it: instance discovery, then the token ----------
     private async Task Login(HttpContext c)
     {
         string path = c.Request.Path.Value ?? "";
@@ -183,17 +184,6 @@ internal sealed class HttpStandIns
                 ["api-version"] = "1.1",
                 ["metadata"] = new[] { new { preferred_network = "login.microsoftonline.com", preferred_cache = "login.windows.net",
                     aliases = new[] { "login.microsoftonline.com", "login.windows.net", "login.microsoft.com", "sts.windows.net" } } }
-            });
-        }
-        else if (c.Request.Method == "GET" && path.EndsWith("/v2.0/.well-known/openid-configuration"))
-        {
-            string tenant = seg[0];
-            await Json(c, 200, new
-            {
-                issuer = $"{host}/{tenant}/v2.0",
-                authorization_endpoint = $"{host}/{tenant}/oauth2/v2.0/authorize",
-                token_endpoint = $"{host}/{tenant}/oauth2/v2.0/token",
-                jwks_uri = $"{host}/{tenant}/discovery/v2.0/keys"
             });
         }
         else if (c.Request.Method == "POST" && seg.Length == 4 && path.EndsWith("/oauth2/v2.0/token"))
@@ -380,7 +370,7 @@ internal sealed class HttpStandIns
         lock (gate)
         {
             Directory.CreateDirectory(Path.Combine(state, "mail"));
-            File.WriteAllText(Path.Combine(state, "mail", $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{id}.json"), body.ToJsonString());
+            File.WriteAllText(Path.Combine(state, "mail", $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{id}.json"), body.ToJsonString(Plain));
         }
         c.Response.StatusCode = 202;
         c.Response.Headers["X-Message-Id"] = id;
@@ -442,17 +432,20 @@ internal sealed class HttpStandIns
     // ---------- helpers ----------
     private sealed class BadRequest(string message) : Exception(message);
 
+    private static readonly JsonSerializerOptions Plain = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+    private static readonly JsonSerializerOptions Indented = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, WriteIndented = true };
+
     private static Task Json(HttpContext c, int status, object value)
     {
         c.Response.StatusCode = status;
         c.Response.ContentType = "application/json";
-        return c.Response.WriteAsync(JsonSerializer.Serialize(value));
+        return c.Response.WriteAsync(JsonSerializer.Serialize(value, Plain));
     }
 
     private static void WriteJson(string file, object value)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
-        File.WriteAllText(file, JsonSerializer.Serialize(value, new JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(file, JsonSerializer.Serialize(value, Indented));
     }
 
     private static async Task<JsonNode> Body(HttpContext c)
