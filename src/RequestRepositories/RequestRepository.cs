@@ -117,30 +117,30 @@ namespace Briletro.Repo.RequestRepositories
 
                             if (getInfo[i].Action == "create")
                             {
-                                getInfo[i].NotificationMassage = $"Congratulations! An order with invoice ID #{getInfo[0].SectionId} has been successfully created.";
+                                getInfo[i].NotificationMassage = $"Congratulations! An order with invoice ID #{getInfo[i].SectionId} has been successfully created.";
                             }
                             else if (getInfo[i].Action == "edit")
                             {
-                                getInfo[i].NotificationMassage = $"An existing order with invoice ID #{getInfo[0].SectionId} has been edited.";
+                                getInfo[i].NotificationMassage = $"An existing order with invoice ID #{getInfo[i].SectionId} has been edited.";
                             }
                             else if (getInfo[i].Action == "tracking")
                             {
                                 if (getInfo[i].TrackingStatus == "Started")
                                 {
-                                    getInfo[i].NotificationMassage = $"An order with invoice ID # {getInfo[0].SectionId} has commenced and is now in progress.";
+                                    getInfo[i].NotificationMassage = $"An order with invoice ID # {getInfo[i].SectionId} has commenced and is now in progress.";
                                 }
                                 else if (getInfo[i].TrackingStatus == "Completed")
                                 {
-                                    getInfo[i].NotificationMassage = $"An order with invoice ID # {getInfo[0].SectionId} has been completed successfully.";
+                                    getInfo[i].NotificationMassage = $"An order with invoice ID # {getInfo[i].SectionId} has been completed successfully.";
                                 }
                                 else
                                 {
-                                    getInfo[i].NotificationMassage = $"The status of the order with invoice ID #{getInfo[0].SectionId} has changed to {getInfo[0].TrackingStatus}.";
+                                    getInfo[i].NotificationMassage = $"The status of the order with invoice ID #{getInfo[i].SectionId} has changed to {getInfo[i].TrackingStatus}.";
                                 }
                             }
                             else
                             {
-                                getInfo[i].NotificationMassage = $"Error: Invalid order action for invoice ID #{getInfo[0].SectionId}.";
+                                getInfo[i].NotificationMassage = $"Error: Invalid order action for invoice ID #{getInfo[i].SectionId}.";
                             }
 
                         }
@@ -152,30 +152,30 @@ namespace Briletro.Repo.RequestRepositories
                                 {
                                     if (getInfo[i].Action == "create")
                                     {
-                                        getInfo[i].NotificationMassage = $"Congratulations! A new project with ID #{getInfo[0].SectionId} has been successfully created.";
+                                        getInfo[i].NotificationMassage = $"Congratulations! A new project with ID #{getInfo[i].SectionId} has been successfully created.";
                                     }
                                     else if (getInfo[i].Action == "edit")
                                     {
-                                        getInfo[i].NotificationMassage = $"An existing project with ID #{getInfo[0].SectionId} has been edited.";
+                                        getInfo[i].NotificationMassage = $"An existing project with ID #{getInfo[i].SectionId} has been edited.";
                                     }
                                     else if (getInfo[i].Action == "tracking")
                                     {
                                         if (getInfo[i].TrackingStatus == "Started")
                                         {
-                                            getInfo[i].NotificationMassage = $"A project with ID # {getInfo[0].SectionId} has commenced and is now in progress.";
+                                            getInfo[i].NotificationMassage = $"A project with ID # {getInfo[i].SectionId} has commenced and is now in progress.";
                                         }
                                         else if (getInfo[i].TrackingStatus == "Completed")
                                         {
-                                            getInfo[i].NotificationMassage = $"A project with ID # {getInfo[0].SectionId} has been completed successfully.";
+                                            getInfo[i].NotificationMassage = $"A project with ID # {getInfo[i].SectionId} has been completed successfully.";
                                         }
                                         else
                                         {
-                                            getInfo[i].NotificationMassage = $"The status of the project with ID #{getInfo[0].SectionId} has changed to {getInfo[0].TrackingStatus}.";
+                                            getInfo[i].NotificationMassage = $"The status of the project with ID #{getInfo[i].SectionId} has changed to {getInfo[i].TrackingStatus}.";
                                         }
                                     }
                                     else
                                     {
-                                        getInfo[i].NotificationMassage = $"Error: Invalid project action for ID #{getInfo[0].SectionId}.";
+                                        getInfo[i].NotificationMassage = $"Error: Invalid project action for ID #{getInfo[i].SectionId}.";
                                     }
                                 }
                             }
@@ -186,11 +186,11 @@ namespace Briletro.Repo.RequestRepositories
                                 {
                                     if (getInfo[i].Action == "signingRequestSent")
                                     {
-                                        getInfo[i].NotificationMassage = $"A signing request sent for Project ID #{getInfo[0].SectionId}. Please review and sign promptly.";
+                                        getInfo[i].NotificationMassage = $"A signing request sent for Project ID #{getInfo[i].SectionId}. Please review and sign promptly.";
                                     }
                                     else if (getInfo[i].Action == "signingCompleted")
                                     {
-                                        getInfo[i].NotificationMassage = $"The signing process for Project ID #{getInfo[0].SectionId} has been completed successfully.";
+                                        getInfo[i].NotificationMassage = $"The signing process for Project ID #{getInfo[i].SectionId} has been completed successfully.";
                                     }
                                 }
                             }
