@@ -4,7 +4,7 @@ namespace Briletro.Data.Models
     {
         public int ActionId { get; set; }
         public string ClientId { get; set; }
-        public int? ClientListId { get; set; }
+        public int ClientListId { get; set; }
         public int ClientType { get; set; }
         public int Id { get; set; }
     }

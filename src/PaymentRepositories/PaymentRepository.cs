@@ -1034,7 +1034,7 @@ namespace Briletro.Repo.PaymentRepositories
                                     ActionStaff newActionStaff = new ActionStaff
                                     {
                                         ActionId = newAction.Id,
-                                        StaffId = (uint)newRequest.ActionModel.AssignTo
+                                        StaffId = newRequest.ActionStaffModel.StaffId
                                     };
                                     dbcon.ActionStaffs.Add(newActionStaff);
                                 }
