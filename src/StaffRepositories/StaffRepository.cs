@@ -372,6 +372,7 @@ namespace Briletro.Repo.StaffRepositories
 
                     if (objModel.UploadFileModel != null)
                     {
+                        objModel.UploadFileModel.RequestId = newAction.Id;
                         var UploadFileResult = await UploadRequestFile(objModel.UploadFileModel);
                         if (UploadFileResult.IsSuccess != true)
                         {
@@ -1030,7 +1031,7 @@ namespace Briletro.Repo.StaffRepositories
                         newModel.ClientType = UploadedFile.ClientType;
                         newModel.ClientId = UploadedFile.ClientId ?? string.Empty;
                         newModel.Section = "Action";
-                        newModel.SectionId = UploadedFile.SOSId.ToString() ?? string.Empty;
+                        newModel.SectionId = UploadedFile.RequestId.ToString() ?? string.Empty;
                         newModel.Reference = "Dashboard";
                         newModel.ReferenceSubType = String.Empty;
                         newModel.SharepointFolderName = UploadedFile.SharepointFolderName;
