@@ -481,7 +481,6 @@ namespace Briletro.Repo.FileCabinetRepositories
                                     objModel.FailureStatus = false;
                                     objModel.Massage = "File Added";
                                     objModel.StatusCode = 200;
-                                    await Transaction.CommitAsync();
                                 }
                                 else
                                 {
@@ -496,6 +495,7 @@ namespace Briletro.Repo.FileCabinetRepositories
 
                             }
                         }
+                        await Transaction.CommitAsync();
                     }
                 }
                 catch (Exception ex)
