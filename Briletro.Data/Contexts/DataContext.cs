@@ -73,5 +73,13 @@ namespace Briletro.Data.Contexts
         public DbSet<TrackingLog> TrackingLogs { get; set; }
         public DbSet<VStaffHistory> VStaffHistorys { get; set; }
         public DbSet<WebMember> WebMembers { get; set; }
+
+        // Times the code leaves to the database when it inserts these rows.
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<Models.Action>().Property(_ => _.CreationDate).HasDefaultValueSql("CURRENT_TIMESTAMP(6)");
+            modelBuilder.Entity<TrackingLog>().Property(_ => _.CreatedTime).HasDefaultValueSql("CURRENT_TIMESTAMP(6)");
+            modelBuilder.Entity<ActionNote>().Property(_ => _.AddedAt).HasDefaultValueSql("CURRENT_TIMESTAMP(6)");
+        }
     }
 }

@@ -6,7 +6,6 @@ namespace Briletro.Data.Models
         public int? ClientId { get; set; }
         public string ClientType { get; set; }
         public int Id { get; set; }
-        public int? OfficeId { get; set; }
         public int? StaffId { get; set; }
         public string VerificationStatus { get; set; }
     }

@@ -170,6 +170,7 @@ namespace Briletro.Repo.PaymentRepositories
                         objModel.Massage = "Error in sending the signing invite link";
                     }
 
+                    await Transaction.CommitAsync();
                     return objModel;
                 }
 

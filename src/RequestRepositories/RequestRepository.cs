@@ -260,6 +260,7 @@ namespace Briletro.Repo.RequestRepositories
                     email.MsgBody = message;
 
                     var check = await mailRepository.Execute(email);
+                    await Transaction.CommitAsync();
                     if (check == "True")
                     {
                         objModel.Massage = "Mail Sent Successfully";

@@ -66,12 +66,8 @@ namespace Briletro.Repo.StaffRepositories
 
                             var newAssociate = new AssociateList();
                             newAssociate.SubClientInfo = associate;
-                            newAssociate.ManagerInfo = newAssociate.PartnerInfo = GetStaffInfo[0];
-
-                            if (GetStaffInfo.Count > 1)
-                            {
-                                newAssociate.PartnerInfo = GetStaffInfo[1];
-                            }
+                            newAssociate.ManagerInfo = GetStaffInfo.FirstOrDefault(_ => _.Id == GetInterNalData.Manager);
+                            newAssociate.PartnerInfo = GetStaffInfo.FirstOrDefault(_ => _.Id == GetInterNalData.Partner);
                             newAssociate.OfficeInfo = GetOfficeInfo;
                             objModel.AssociateListInfo.Add(newAssociate);
                         }

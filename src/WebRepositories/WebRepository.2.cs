@@ -111,8 +111,8 @@ namespace Briletro.Repo.WebRepositories
 					// An unmapped domain gives "Unknown", which takes the final else branch and
 					// gets BrandId 1.
 					newLead.City = cityMap.ContainsKey(domain) ? cityMap[domain] : "Unknown";
-					// City names must match the cityMap values exactly, because these are ordinal,
-					// case-sensitive comparisons.
+					// City names must match the cityMap values exactly (ordinal, case-sensitive),
+					// except in the brand-1 franchise check, which ignores case.
 					if (newLead.City == "CALDETIA" || newLead.City == "Partner Office East")
 					{
 						newLead.BrandId = 3;
@@ -142,7 +142,7 @@ namespace Briletro.Repo.WebRepositories
 					else
 					{
 						newLead.BrandId = 1;
-						if (newLead.City.Contains("VELTADOR") && !isOfficeLeadApply)
+						if (newLead.City.Contains("VELTADOR", StringComparison.OrdinalIgnoreCase) && !isOfficeLeadApply)
 						{
 							newLead.CategoryId = 16;
 							newLead.LeadFor = "franchise";
@@ -268,8 +268,8 @@ namespace Briletro.Repo.WebRepositories
 					newLead.AssignStaffId = 0;
 					newLead.CovertOfficeId = 0;
 					newLead.SalesAgentId = 0;
-					// Type 3 marks franchise leads and 1 marks all others. The notification blocks
-					// below branch on Type together with LeadFor.
+					// Type 3 marks franchise leads and 1 marks all others. The client-lead
+					// notification block below runs for Type 1.
 					newLead.Type = newLead.LeadFor == "franchise" ? 3 : 1;
 					dbcon.LeadManagements.Add(newLead);
 					// This first save is needed so newLead.Id is set before it is used in the view
@@ -321,7 +321,7 @@ namespace Briletro.Repo.WebRepositories
 							["URL"] = "URL"
 						};
 					List<GeneralNotification> lstGeneralNotification = new List<GeneralNotification>();
-					if (newLead.Type == 1 && newLead.LeadFor == "tl_corp")
+					if (newLead.Type == 1)
 					{
 						// Staff of types "4" and "5", and any inactive or deleted staff, are left
 						// out.

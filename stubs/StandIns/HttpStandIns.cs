@@ -29,7 +29,7 @@ internal sealed class HttpStandIns
                 "graph.microsoft.com" => Graph(c),
                 "login.microsoftonline.com" => Login(c),
                 "api.signnow.com" => SignNow(c),
-                "api-m.sandbox.paypal.com" or "api.sandbox.paypal.com" => PayPal(c),
+                "api-m.sandbox.paypal.com" => PayPal(c),
                 "api.sendgrid.com" => SendGrid(c),
                 "api.signalzen.com" => Chat(c),
                 "documents.example" => Documents(c),
@@ -81,7 +81,6 @@ internal sealed class HttpStandIns
         string driveId = SafeName(seg[2]);
         string rest = path[$"/{seg[0]}/drives/{seg[2]}/root".Length..];
         string op = "";
-        if (rest == "/children") { op = "children"; rest = ""; }
         foreach (string suffix in new[] { ":/content", ":/children" })
             if (rest.EndsWith(suffix)) { op = suffix[2..]; rest = rest[..^suffix.Length]; }
         string rel = rest.TrimStart(':').Trim('/').TrimEnd(':').Trim('/');

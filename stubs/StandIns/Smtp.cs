@@ -1,7 +1,7 @@
 // Stand-in for the SMTP server the mail code (MailKit, STARTTLS) sends through, used because no
 // mail server can be reached here; not a real mail server. It speaks EHLO, STARTTLS (the
-// stand-ins' certificate), AUTH PLAIN/LOGIN (any credentials), MAIL, RCPT, DATA, RSET, NOOP,
-// QUIT, and stores each message received as <state>/smtp/<time>-<id>.eml.
+// stand-ins' certificate), AUTH PLAIN/LOGIN (any credentials), MAIL, RCPT, DATA, QUIT,
+// and stores each message received as <state>/smtp/<time>-<id>.eml.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -66,9 +66,6 @@ internal sealed class SmtpStandIn
                             await writer.WriteLineAsync("250-127.0.0.1 greets " + string.Join(' ', args));
                             await writer.WriteLineAsync(tls ? "250 AUTH PLAIN LOGIN" : "250 STARTTLS");
                             break;
-                        case "HELO":
-                            await writer.WriteLineAsync("250 127.0.0.1");
-                            break;
                         case "STARTTLS":
                             if (tls) { await writer.WriteLineAsync("503 5.5.1 TLS already active"); break; }
                             await writer.WriteLineAsync("220 2.0.0 Ready to start TLS");
@@ -115,13 +112,6 @@ internal sealed class SmtpStandIn
                             await File.WriteAllTextAsync(Path.Combine(dir, $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{id}.eml"), message.ToString(), Encoding.Latin1);
                             from = null; to.Clear();
                             await writer.WriteLineAsync("250 2.0.0 Ok: queued as " + id);
-                            break;
-                        case "RSET":
-                            from = null; to.Clear();
-                            await writer.WriteLineAsync("250 2.0.0 Ok");
-                            break;
-                        case "NOOP":
-                            await writer.WriteLineAsync("250 2.0.0 Ok");
                             break;
                         case "QUIT":
                             await writer.WriteLineAsync("221 2.0.0 Bye");

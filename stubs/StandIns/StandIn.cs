@@ -36,7 +36,7 @@ public sealed class StandIn : IAsyncDisposable
     public static readonly string[] Hosts =
     {
         "graph.microsoft.com", "login.microsoftonline.com", "api.signnow.com", "api-m.sandbox.paypal.com",
-        "api.sandbox.paypal.com", "api.sendgrid.com", "api.signalzen.com", "documents.example"
+        "api.sendgrid.com", "api.signalzen.com", "documents.example"
     };
 
     public static string CertificatePath => Path.Combine(AppContext.BaseDirectory, "standins.crt");
@@ -71,7 +71,7 @@ public sealed class StandIn : IAsyncDisposable
     }
 
     /// <summary>Starts the proxy, the HTTPS listener and the SMTP server; dispose to stop all three.</summary>
-    public static async Task<StandIn> StartAsync(string stateDir, int proxyPort = 18080, int smtpPort = 2525)
+    public static async Task<StandIn> StartAsync(string stateDir)
     {
         var s = new StandIn { StateDir = Path.GetFullPath(stateDir) };
         Directory.CreateDirectory(s.StateDir);
@@ -87,13 +87,13 @@ public sealed class StandIn : IAsyncDisposable
         var address = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
         s.HttpsPort = new Uri(address).Port;
 
-        s.proxy = new TcpListener(IPAddress.Loopback, proxyPort);
+        s.proxy = new TcpListener(IPAddress.Loopback, 18080);
         s.proxy.Start();
         s.ProxyPort = ((IPEndPoint)s.proxy.LocalEndpoint).Port;
         _ = s.AcceptProxyAsync();
 
         s.smtp = new SmtpStandIn(Path.Combine(s.StateDir, "smtp"), cert);
-        s.SmtpPort = s.smtp.Start(smtpPort, s.stop.Token);
+        s.SmtpPort = s.smtp.Start(2525, s.stop.Token);
         return s;
     }
 

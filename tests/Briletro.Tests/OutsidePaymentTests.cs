@@ -54,6 +54,8 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
         var again = await Sign(false, 7);
         Assert.Equal(200, again.StatusCode);
         Assert.StartsWith($"https://app.signnow.com/webapp/document/{tx.RecipientDocId2}/invite?invite_id={tx.FieldInviteId}&", again.InviteLink);
+        var rotated = File.ReadLines(Path.Combine(si.State, "signnow", "tokens.log")).Last().Split(' ')[1];
+        await app.Db(async db => Assert.Equal(rotated, (await db.SignnowConfigurations.SingleAsync(c => c.BrandName == "taxleaf")).RefreshToken));
     }
 
     [Fact] // J47

@@ -99,6 +99,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
             ("https://bookkeepersmiami.com/es-es/?ref=facebook", "BOOKKEEPERS MIAMI", 2, 0, 1, 23, "2"),
             ("https://luxxaccounting.com/?from=instagram", "Partner Office East", 3, 0, 1, 22, "1"),
             ("https://elsewhere.example/fr/youtube", "Unknown", 1, 0, 1, 25, "1"),
+            ("https://www.veltador.com/franchise", "VeltaDor Corporate", 1, 16, 3, 17, "1"),
         };
         for (var i = 0; i < cases.Length; i++)
             Assert.Equal(200, (await AddLead(Lead(cases[i].url, $"rule{i}@lead.example"))).StatusCode);
@@ -111,6 +112,30 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
             Assert.Equal(cases.Select(c => (c.url, c.city, c.brand, (int?)c.category, c.type, c.source, c.language)),
                 leads.Select(l => (l.Website, l.City, l.BrandId, l.CategoryId, l.Type, l.LeadSource, l.Language)));
         });
+    }
+
+    [Fact] // J5
+    public async Task AddLead_notifies_and_mails_the_web_member_staff_and_group_inbox_of_a_client_leads_office()
+    {
+        await SeedBrands();
+        var office = new Office { Name = "Veltador Kissimmee", BrandId = 1, OfficeId = 4107, WebGroupEmail = "kissimmee@office.example" };
+        var listed = new Staff { User = "listed@staff.example", FirstName = "Li", LastName = "Sted", Type = "2", Status = 1, IsDelete = "n" };
+        var officeOnly = new Staff { User = "office@staff.example", Type = "2", Status = 1, IsDelete = "n" };
+        await app.Db(async db => db.AddRange(office, listed, officeOnly));
+        await app.Db(async db => db.AddRange(new OfficeStaff { OfficeId = office.Id, StaffId = officeOnly.Id }, new WebMember { OfficeId = office.Id, StaffIds = $"{listed.Id}" }));
+
+        Assert.Equal(200, (await AddLead(Lead("https://kissimmee.veltador.com/office-hours", "kim@lead.example", ("Name", "Kim Client")))).StatusCode);
+        await app.Db(async db =>
+        {
+            var lead = await db.LeadManagements.SingleAsync(l => l.Email == "kim@lead.example");
+            Assert.Equal((1, 1, office.Id.ToString()), (lead.Type, lead.BrandId, lead.Office));
+            var note = await db.GeneralNotifications.SingleAsync(n => n.ReferenceId == lead.Id);
+            Assert.Equal(((int?)listed.Id, $"CLIENT-LEAD(#{lead.Id})", "client_lead"), (note.UserId, note.NotificationText, note.Reference));
+        });
+        var mails = Mails("Notification: New Client Lead Received - Kim Client");
+        Assert.Equal(new[] { "kissimmee@office.example", "listed@staff.example" }, mails.Select(To).Order());
+        Assert.All(mails, m => Assert.Equal("info@brand-one.example", (string)m["from"]["email"]));
+        Assert.Contains("<td>4107</td>", (string)mails.Single(m => To(m) == "listed@staff.example")["content"][1]["value"]);
     }
 
     [Fact] // J6
@@ -168,6 +193,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         var read = await app.With<IStaffRepository, RequetViewModel>(r => r.GetRequestById(new RequetViewModel { ActionModel = new Action { Id = submitted.ActionModel.Id } }));
         Assert.Equal((200, "Need a form", "C1", 11u), (read.StatusCode, read.ActionModel.Subject, read.ActionClientListModel.ClientId, read.ActionStaffModel.StaffId));
         Assert.Equal(new[] { "first", "second" }, read.ActionNoteListModel.Select(n => n.Note));
+        Assert.All(read.ActionNoteListModel.Select(n => n.AddedAt.Value).Append(read.ActionModel.CreationDate), t => Assert.InRange(t, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5)));
         var file = Assert.Single(read.ActionFileList);
         Assert.Equal(("id-card.pdf", submitted.ActionModel.Id.ToString(), "Rae Q"), (file.FileModel.FileName, file.FileModel.SectionId, file.FileModel.UploadedByName));
         Assert.True(file.FileData.Status);
@@ -241,6 +267,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         var body = (string)mail["content"][1]["value"];
         Assert.Contains("Our North Desk Client Carla Client Sent You A New Request To Review.", body);
         Assert.Contains("Call me", body);
+        await app.Db(async db => Assert.Equal("Accepted", (await db.TempEmailResponses.SingleAsync(t => t.EmailError.StartsWith("To: desk@staff.example"))).EmailResponse));
 
         var bad = await app.With<IRequestRepository, RequestContactViewModel>(r => r.SendContact(Contact("carla-at-nowhere")));
         Assert.Equal((500, true, "Give Proper Email Address"), (bad.StatusCode, bad.FailureStatus, bad.Massage));

@@ -77,6 +77,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(2, (await Read(db => db.Actions.SingleAsync(a => a.Id == action.Id))).Status);
         var log = await Read(db => db.TrackingLogs.SingleAsync(l => l.SectionId == action.Id));
         Assert.Equal((7u, 2u, action.Id, "actions"), (log.StuffId, log.StatusValue, log.SectionId, log.RelatedTableName));
+        Assert.InRange(log.CreatedTime, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5));
     }
 
     [Fact] // J36

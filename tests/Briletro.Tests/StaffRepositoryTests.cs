@@ -62,12 +62,12 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             new SetupLeafcloudForClient { MainClientId = 2001, MainClientType = "company", SubClientId = 2011, SubClientType = "individual", LeafcloudStatus = 1 },
             new SetupLeafcloudForClient { MainClientId = 2001, MainClientType = "company", SubClientId = 2012, SubClientType = "company", LeafcloudStatus = 1 },
             new SetupLeafcloudForClient { MainClientId = 2001, MainClientType = "company", SubClientId = 2013, SubClientType = "company", LeafcloudStatus = 0 },
-            new InternalDatum { ReferenceId = 2011, Reference = "individual", Manager = 2001, Partner = 2002, Office = 2001 },
+            new InternalDatum { ReferenceId = 2011, Reference = "individual", Manager = 2002, Partner = 2001, Office = 2001 },
             new InternalDatum { ReferenceId = 2012, Reference = "company", Manager = 2003, Partner = 2003, Office = 2001 },
             new InternalDatum { ReferenceId = 2013, Reference = "company", Manager = 2003, Partner = 2003, Office = 2001 }));
         var r = await app.With<IStaffRepository, AssociateListViewModel>(s => s.GetAssociateList(new AssociateListViewModel { GuestInfo = new GuestUserList { ClientId = 2001, ClientType = "company" } }));
         Assert.Equal(200, r.StatusCode);
-        Assert.Equal(new[] { (2011, 2001, 2002, "East"), (2012, 2003, 2003, "East") },
+        Assert.Equal(new[] { (2011, 2002, 2001, "East"), (2012, 2003, 2003, "East") },
             r.AssociateListInfo.Select(a => (a.SubClientInfo.SubClientId.Value, a.ManagerInfo.Id, a.PartnerInfo.Id, a.OfficeInfo.Name)));
     }
 

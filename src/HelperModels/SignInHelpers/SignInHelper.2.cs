@@ -12,7 +12,10 @@ namespace Briletro.Repo.HelperModels.SignInHelpers
         public async Task<Dictionary<string, object>> FetchTaxReturnSigningInfoAsync(int templateId)
         {
             var template = await dbcon.TaxReturnSigningTemplates.FirstOrDefaultAsync(_ => _.TaxTemplateId == templateId);
-            if (template == null) return null;
+            if (template == null)
+            {
+                return null;
+            }
             var transaction = await dbcon.TaxReturnSigningTransactions.FirstOrDefaultAsync(_ => _.TaxTemplateId == templateId);
             return new Dictionary<string, object>
             {
@@ -34,7 +37,10 @@ namespace Briletro.Repo.HelperModels.SignInHelpers
         public async Task<SignatureInformation> FetchNewCompanySigningInfoAsync(int templateId)
         {
             var template = await dbcon.GovtDocumentSigningTemplates.FirstOrDefaultAsync(_ => _.GovtDocumentTemplateId == templateId);
-            if (template == null) return null;
+            if (template == null)
+            {
+                return null;
+            }
             var transaction = await dbcon.GovtSigningTransactions.FirstOrDefaultAsync(_ => _.GovtDocumentTemplateId == templateId);
             return new SignatureInformation
             {
