@@ -111,8 +111,8 @@ namespace Briletro.Repo.WebRepositories
 					// An unmapped domain gives "Unknown", which takes the final else branch and
 					// gets BrandId 1.
 					newLead.City = cityMap.ContainsKey(domain) ? cityMap[domain] : "Unknown";
-					// City names must match the cityMap values exactly (ordinal, case-sensitive),
-					// except in the brand-1 franchise check, which ignores case.
+					// City names must match the cityMap values exactly, because these are ordinal,
+					// case-sensitive comparisons.
 					if (newLead.City == "CALDETIA" || newLead.City == "Partner Office East")
 					{
 						newLead.BrandId = 3;
@@ -142,7 +142,7 @@ namespace Briletro.Repo.WebRepositories
 					else
 					{
 						newLead.BrandId = 1;
-						if (newLead.City.Contains("VELTADOR", StringComparison.OrdinalIgnoreCase) && !isOfficeLeadApply)
+						if (newLead.City.Contains("VELTADOR") && !isOfficeLeadApply)
 						{
 							newLead.CategoryId = 16;
 							newLead.LeadFor = "franchise";

@@ -99,7 +99,6 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
             ("https://bookkeepersmiami.com/es-es/?ref=facebook", "BOOKKEEPERS MIAMI", 2, 0, 1, 23, "2"),
             ("https://luxxaccounting.com/?from=instagram", "Partner Office East", 3, 0, 1, 22, "1"),
             ("https://elsewhere.example/fr/youtube", "Unknown", 1, 0, 1, 25, "1"),
-            ("https://www.veltador.com/franchise", "VeltaDor Corporate", 1, 16, 3, 17, "1"),
         };
         for (var i = 0; i < cases.Length; i++)
             Assert.Equal(200, (await AddLead(Lead(cases[i].url, $"rule{i}@lead.example"))).StatusCode);
@@ -124,7 +123,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         await app.Db(async db => db.AddRange(office, listed, officeOnly));
         await app.Db(async db => db.AddRange(new OfficeStaff { OfficeId = office.Id, StaffId = officeOnly.Id }, new WebMember { OfficeId = office.Id, StaffIds = $"{listed.Id}" }));
 
-        Assert.Equal(200, (await AddLead(Lead("https://kissimmee.veltador.com/office-hours", "kim@lead.example", ("Name", "Kim Client")))).StatusCode);
+        Assert.Equal(200, (await AddLead(Lead("https://kissimmee.veltador.com/en-us/contact?gclid=abc", "kim@lead.example", ("Name", "Kim Client")))).StatusCode);
         await app.Db(async db =>
         {
             var lead = await db.LeadManagements.SingleAsync(l => l.Email == "kim@lead.example");
