@@ -484,7 +484,7 @@ namespace Briletro.Repo.FileCabinetRepositories
                                 }
                                 else
                                 {
-                                    objModel.FailureStatus = false;
+                                    objModel.FailureStatus = true;
                                     objModel.Massage = "File Not Added";
                                     objModel.StatusCode = 404;
                                     await Transaction.RollbackAsync();
@@ -747,7 +747,7 @@ namespace Briletro.Repo.FileCabinetRepositories
         private static bool IsPathSegment(string value)
         {
             if (string.IsNullOrEmpty(value))
-                return true;
+                return value != null;
             var decoded = Uri.UnescapeDataString(value).Trim();
             return decoded != "." && decoded != ".." && decoded.IndexOfAny(new[] { '/', '\\', ':', '?', '#' }) < 0;
         }
@@ -760,13 +760,14 @@ namespace Briletro.Repo.FileCabinetRepositories
 
                 // Check if folder exists
                 string checkFolderExistenceUrl = "https://graph.microsoft.com/v1.0/drives/" + libraryId + "/root:/" + folderPath;
-                string createFolderUrl = "https://graph.microsoft.com/v1.0/drives/" + libraryId + "/root:/" + folderPath;
+                int parentEnd = folderPath.LastIndexOf('/');
+                string createFolderUrl = "https://graph.microsoft.com/v1.0/drives/" + libraryId + (parentEnd < 0 ? "/root/children" : "/root:/" + folderPath[..parentEnd] + ":/children");
 
                 var folderResponse = await _httpClient.GetAsync(checkFolderExistenceUrl);
                 if (!folderResponse.IsSuccessStatusCode)
                 {
                     // Create folder
-                    var createFolderResponse = await _httpClient.PutAsync(createFolderUrl, new StringContent(""));
+                    var createFolderResponse = await _httpClient.PostAsync(createFolderUrl, new StringContent(JsonConvert.SerializeObject(new { name = folderPath[(parentEnd + 1)..], folder = new { } }), System.Text.Encoding.UTF8, "application/json"));
                     if(!createFolderResponse.IsSuccessStatusCode)
                     {
                         return false;

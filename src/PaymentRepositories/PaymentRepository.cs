@@ -134,6 +134,7 @@ namespace Briletro.Repo.PaymentRepositories
                     if (tokenInfo == null)
                     {
                         objModel.Massage = "Error obtaining access token";
+                        return objModel;
                     }
 
                     var postData = new
@@ -209,6 +210,8 @@ namespace Briletro.Repo.PaymentRepositories
                     else
                     {
                         objModel.Massage = "Failed to download the file";
+                        System.IO.File.Delete(localFilePath);
+                        return objModel;
                     }
                 }
 
@@ -220,11 +223,13 @@ namespace Briletro.Repo.PaymentRepositories
                 if (getSignNowAccessToken == null)
                 {
                     objModel.Massage = "Error obtaining access token";
+                    System.IO.File.Delete(localFilePath);
+                    return objModel;
                 }
 
                 using (var formData = new MultipartFormDataContent())
                 {
-                    using (var localFileStream = System.IO.File.OpenRead(localFilePath))
+                    using (var localFileStream = new FileStream(localFilePath, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose))
                     {
                         formData.Add(new StreamContent(localFileStream), "file", documentName + ".pdf");
 
@@ -482,6 +487,11 @@ namespace Briletro.Repo.PaymentRepositories
             if (!string.IsNullOrEmpty(recipientDocId2) && !string.IsNullOrEmpty(fieldInviteId))
             {
                 var getSignNowAccessToken = await signHelp.GetSignNowAccessTokenAsync(brandId.ToString());
+                if (getSignNowAccessToken == null)
+                {
+                    objModel.Massage = "Error obtaining access token";
+                    return objModel;
+                }
 
                 var postData = new
                 {
@@ -533,6 +543,11 @@ namespace Briletro.Repo.PaymentRepositories
                 if (!string.IsNullOrEmpty(attachmentId))
                 {
                     var attachmentInfo = await signHelp.GetAttachmentInfoByIdAsync(attachmentId);
+                    if (attachmentInfo == null)
+                    {
+                        objModel.Massage = "Attachment not found";
+                        return objModel;
+                    }
                     fileName = attachmentInfo.FileName + "-" + attachmentId;
                     referenceFilePath = "sharepoint/" + attachmentInfo.FileName + "." + attachmentInfo.FileType;
                 }
@@ -567,6 +582,8 @@ namespace Briletro.Repo.PaymentRepositories
                     else
                     {
                         objModel.Massage = "Failed to download the file";
+                        System.IO.File.Delete(localFilePath);
+                        return objModel;
                     }
                 }
 
@@ -577,13 +594,19 @@ namespace Briletro.Repo.PaymentRepositories
 
                 // Get SignNow access token
                 var getSignNowAccessToken = await signHelp.GetSignNowAccessTokenAsync(brandId.ToString());
+                if (getSignNowAccessToken == null)
+                {
+                    objModel.Massage = "Error obtaining access token";
+                    System.IO.File.Delete(localFilePath);
+                    return objModel;
+                }
 
                 using var client = new HttpClient();
 
                 // Prepare form data
                 using (var formData = new MultipartFormDataContent())
                 {
-                    using (var localFileStream = System.IO.File.OpenRead(localFilePath))
+                    using (var localFileStream = new FileStream(localFilePath, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose))
                     {
                         formData.Add(new StreamContent(localFileStream), "file", documentName + ".pdf");
 
@@ -987,7 +1010,7 @@ namespace Briletro.Repo.PaymentRepositories
                                 };
                                 newRequest.ActionModel = addAction;
 
-                                getClient = await dbcon.GuestUserLists.FirstOrDefaultAsync(x => x.StaffId == newRequest.ActionModel.AddedByUser);
+                                getClient = await dbcon.GuestUserLists.FirstOrDefaultAsync(x => x.StaffId == newRequest.ActionModel.AddedByUser && x.ClientId == getClient.ClientId);
 
                                 if (newRequest.ActionModel != null && getClient != null)
                                 {

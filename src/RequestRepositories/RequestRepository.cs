@@ -313,6 +313,8 @@ namespace Briletro.Repo.RequestRepositories
                             objModel.Massage = "Note Not Found";
                             objModel.FailureStatus = true;
                             objModel.StatusCode = 404;
+                            await Transaction.RollbackAsync();
+                            return objModel;
                         }
                     }
                     await Transaction.CommitAsync();
@@ -743,7 +745,7 @@ namespace Briletro.Repo.RequestRepositories
                .ToListAsync();
 
                 getFolderModel.AzureFoldersInfo = new List<AzureRenameFolderName>();
-                if (GetFolderInfo != null)
+                if (GetFolderInfo.Any())
                 {
                     getFolderModel.AzureFoldersInfo = GetFolderInfo;
 
@@ -840,7 +842,7 @@ namespace Briletro.Repo.RequestRepositories
                     int PeriodCode = DateTime.Now.Month;
                     string PeriodText = DateTime.Now.ToString("MMM");
                     string Description = "SOS";
-                    UploadedFile.FileName = $"{Year}-{PeriodCode}-{PeriodText}-{Description}-{UploadedFile.ClientId}-{UploadedFile.FileName}-";
+                    UploadedFile.FileName = $"{Year}-{PeriodCode}-{PeriodText}-{Description}-{UploadedFile.ClientId}-{UploadedFile.FileName}";
                     UploadedFile.SharepointFolderName = "Temporary Folder 1";
                     //Increment Digit  
                     int IncrementDigit = 1;
@@ -850,7 +852,7 @@ namespace Briletro.Repo.RequestRepositories
 
                     while (GetFileOriginalExist != null)
                     {
-                        UploadedFile.FileName = originalFileName + $"-{IncrementDigit}";
+                        UploadedFile.FileName = originalFileName.Insert(originalFileName.Length - Path.GetExtension(originalFileName).Length, $"-{IncrementDigit}");
                         IncrementDigit++;
                         GetFileOriginalExist = await dbcon.SharepointFileStructureLocalReferences.FirstOrDefaultAsync(_ => _.FileName == UploadedFile.FileName);
                     }
@@ -865,7 +867,7 @@ namespace Briletro.Repo.RequestRepositories
                     if (response.IsSuccessStatusCode)
                     {
                         var ByteArrayContent = new ByteArrayContent(UploadedFile.FileData);
-                        string uploadUrlFilePath = $"{uploadUrl}{remoteFolderPath}/{UploadedFile.FileName}:/content";
+                        string uploadUrlFilePath = $"{uploadUrl}{remoteFolderPath}/{Uri.EscapeDataString(UploadedFile.FileName)}:/content";
                         HttpResponseMessage responseFile = await _httpClient.PutAsync(uploadUrlFilePath, ByteArrayContent);
 
                         if (responseFile.IsSuccessStatusCode)

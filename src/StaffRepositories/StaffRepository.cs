@@ -421,6 +421,12 @@ namespace Briletro.Repo.StaffRepositories
 
 
                 }
+                else
+                {
+                    objModel.FailureStatus = true;
+                    objModel.Massage = "No Guest Client Found";
+                    objModel.StatusCode = 404;
+                }
             }
             catch (Exception ex)
             {
@@ -864,7 +870,7 @@ namespace Briletro.Repo.StaffRepositories
                                     Brand = item.Brand,
                                     OfficeId = item.OfficeId,
                                     ClientType = item.ClientType,
-                                    ClientId = getAction.ClientId,
+                                    ClientId = item.ClientId,
                                     SharepointFolderName = item.SharepointFolderName,
                                     FileName = item.FileName,
 
@@ -882,6 +888,12 @@ namespace Briletro.Repo.StaffRepositories
                         objModel.FailureStatus = false;
                         objModel.Massage = "Request Data Found";
                         objModel.StatusCode = 200;
+                    }
+                    else
+                    {
+                        objModel.FailureStatus = false;
+                        objModel.Massage = "No Request Found";
+                        objModel.StatusCode = 404;
                     }
                 }
                 else

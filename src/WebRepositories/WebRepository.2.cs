@@ -182,7 +182,7 @@ namespace Briletro.Repo.WebRepositories
 					newLead.LanguageName = languageMap.ContainsKey(lang) ? languageMap[lang].name : "English";
 					newLead.Phone1 = phone;
 					newLead.Phone2 = string.Empty;
-					newLead.Email = objModel?.data?.email ?? string.Empty;
+					newLead.Email = objModel?.data?.email ?? email;
 					newLead.EventId = 0;
 					newLead.LeadSource = 1;
 
@@ -403,7 +403,7 @@ namespace Briletro.Repo.WebRepositories
 										else if (key == "total_amount" && dataFields.ContainsKey("total_amount"))
 											displayValue = $"${Convert.ToDecimal(dataFields["total_amount"]):N2}";
 										else
-											displayValue = WebUtility.HtmlEncode(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
+											displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
 
 										tableContent.AppendLine($"<td>{displayValue}</td>");
 									}
@@ -474,7 +474,7 @@ namespace Briletro.Repo.WebRepositories
 								else if (key == "total_amount" && dataFields.ContainsKey("total_amount"))
 									displayValue = $"${Convert.ToDecimal(dataFields["total_amount"]):N2}";
 								else
-									displayValue = WebUtility.HtmlEncode(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
+									displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
 
 								tableContentHtml.AppendLine($"<td>{displayValue}</td>");
 							}
@@ -518,9 +518,9 @@ namespace Briletro.Repo.WebRepositories
 						.Where(_ => _.BrandId == newLead.BrandId.ToString() && _.Role != 5 && _.Type != "4" && _.Type != "5" && _.Status == 1 && _.IsDelete == "n")
 						.Select(_ => _.Id).ToListAsync();
 						var staffId = await dbcon.Staff.Where(_ => _.Role == 0 && _.Type == "1" && _.Status == 1 && _.IsDelete == "n").Select(_ => _.Id).ToListAsync();
-						// The two lists are concatenated without de-duplication. Someone in both
-						// gets two e-mails and two notifications.
-						foreach (var i in notifyToStaff.Concat(staffId).ToList())
+						// The two lists are joined without duplicates. Someone in both gets one
+						// e-mail and one notification.
+						foreach (var i in notifyToStaff.Union(staffId).ToList())
 						{
 							var htmlTemplate = await System.IO.File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "EmailTemplate", "new_email_template.html"));
 							var emailBody = htmlTemplate;
@@ -551,7 +551,7 @@ namespace Briletro.Repo.WebRepositories
 										else if (key == "total_amount" && dataFields.ContainsKey("total_amount"))
 											displayValue = $"${Convert.ToDecimal(dataFields["total_amount"]):N2}";
 										else
-											displayValue = WebUtility.HtmlEncode(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
+											displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
 
 										tableContent.AppendLine($"<td>{displayValue}</td>");
 									}
@@ -616,7 +616,7 @@ namespace Briletro.Repo.WebRepositories
 							else if (key == "total_amount" && dataFields.ContainsKey("total_amount"))
 								displayValue = $"${Convert.ToDecimal(dataFields["total_amount"]):N2}";
 							else
-								displayValue = WebUtility.HtmlEncode(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
+								displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
 
 							tableContentHtml.AppendLine($"<td>{displayValue}</td>");
 						}

@@ -50,15 +50,15 @@ namespace Briletro.Repo.WebRepositories
                     }
 
 
-                    Existslead.CategoryId = objModel.LeadManagementModel.CategoryName != null ? (sbyte)await dbcon.Categorys.Where(_ => _.Name == objModel.LeadManagementModel.CategoryName).Select(_ => _.Id).FirstOrDefaultAsync() : Existslead.CategoryId;
-                    Existslead.ServiceId = objModel.ServiceName != null ? await dbcon.Services.Where(_ => _.Description == objModel.ServiceName).Select(_ => _.Id).FirstOrDefaultAsync() : Existslead.ServiceId;
+                    Existslead.CategoryId = objModel.LeadManagementModel.CategoryName != null ? (sbyte?)await dbcon.Categorys.Where(_ => _.Name == objModel.LeadManagementModel.CategoryName).Select(_ => (int?)_.Id).FirstOrDefaultAsync() ?? Existslead.CategoryId : Existslead.CategoryId;
+                    Existslead.ServiceId = objModel.ServiceName != null ? await dbcon.Services.Where(_ => _.Description == objModel.ServiceName).Select(_ => (int?)_.Id).FirstOrDefaultAsync() ?? Existslead.ServiceId : Existslead.ServiceId;
 
                     if (objModel.PartnerName != null)
                     {
                         string[] fullNameString = objModel.PartnerName.Split(' ');
                         string partnerfirstName = fullNameString.Length > 0 ? fullNameString[0] : "";
                         string partnerlastName = fullNameString.Length > 1 ? fullNameString[1] : "";
-                        Existslead.PartnerManager = await dbcon.Staff.Where(_ => _.FirstName == partnerfirstName && _.LastName == partnerlastName).Select(_ => _.Id).FirstOrDefaultAsync();
+                        Existslead.PartnerManager = await dbcon.Staff.Where(_ => _.FirstName == partnerfirstName && _.LastName == partnerlastName).Select(_ => (int?)_.Id).FirstOrDefaultAsync() ?? Existslead.PartnerManager;
                     }
 
                     if (objModel.ManagerName != null)
@@ -66,7 +66,7 @@ namespace Briletro.Repo.WebRepositories
                         string[] fullNameString = objModel.ManagerName.Split(' ');
                         string managerfirstName = fullNameString.Length > 0 ? fullNameString[0] : "";
                         string managerlastName = fullNameString.Length > 1 ? fullNameString[1] : "";
-                        Existslead.LeadManager = (await dbcon.Staff.Where(_ => _.FirstName == managerfirstName && _.LastName == managerlastName).Select(_ => _.Id).FirstOrDefaultAsync()).ToString();
+                        Existslead.LeadManager = (await dbcon.Staff.Where(_ => _.FirstName == managerfirstName && _.LastName == managerlastName).Select(_ => (int?)_.Id).FirstOrDefaultAsync())?.ToString() ?? Existslead.LeadManager;
                     }
 
                     Existslead.TypeOfContact = objModel.LeadManagementModel.TypeOfContact == 0 ? Existslead.TypeOfContact : objModel.LeadManagementModel.TypeOfContact;
@@ -98,7 +98,7 @@ namespace Briletro.Repo.WebRepositories
                         string[] fullNameString = objModel.StaffName.Split(' ');
                         string stafffirstName = fullNameString.Length > 0 ? fullNameString[0] : "";
                         string stafflastName = fullNameString.Length > 1 ? fullNameString[1] : "";
-                        Existslead.StaffRequestedBy = await dbcon.Staff.Where(_ => _.FirstName == stafffirstName && _.LastName == stafflastName).Select(_ => _.Id).FirstOrDefaultAsync();
+                        Existslead.StaffRequestedBy = await dbcon.Staff.Where(_ => _.FirstName == stafffirstName && _.LastName == stafflastName).Select(_ => (int?)_.Id).FirstOrDefaultAsync() ?? Existslead.StaffRequestedBy;
                     }
 
                     Existslead.AssignedStatus = objModel.LeadManagementModel.AssignedStatus == null ? Existslead.AssignedStatus : objModel.LeadManagementModel.AssignedStatus;
@@ -132,6 +132,12 @@ namespace Briletro.Repo.WebRepositories
                     objModel.Massage = "Lead Successfully Updated";
                     objModel.FailureStatus = false;
                     objModel.StatusCode = (int)HttpStatusCode.OK;
+                }
+                else
+                {
+                    objModel.Massage = "Lead Not Found";
+                    objModel.FailureStatus = true;
+                    objModel.StatusCode = (int)HttpStatusCode.NotFound;
                 }
                 await dbTransaction.CommitAsync();
             }

@@ -69,7 +69,7 @@ public partial class WebRepository : IWebRepository
             objModel.PageNumber ??= 1;
             // The page is 1-based: page 3 with size 10 skips 20 rows and returns rows 21 to 30. A
             // page number of 0 gives a negative skip count.
-            var listModel = await dbcon.VStaffHistorys.Skip((objModel.PageNumber.Value - 1) * objModel.PageSize.Value)
+            var listModel = await dbcon.VStaffHistorys.OrderBy(_ => _.Id).Skip((objModel.PageNumber.Value - 1) * objModel.PageSize.Value)
                 .Take(objModel.PageSize.Value).ToListAsync();
 
 

@@ -75,7 +75,7 @@ internal sealed class HttpStandIns
             await Json(c, 200, new { value = drives });
             return;
         }
-        // /v1.0/drives/{driveId}/root[:/{path}[:/content|:/children]]
+        // /v1.0/drives/{driveId}/root[/children|:/{path}[:/content|:/children]]
         if (seg.Length < 4 || seg[1] != "drives" || !(seg[3] == "root" || seg[3].StartsWith("root:")))
         { await GraphError(c, 400, "invalidRequest", "Unsupported request"); return; }
         string driveId = SafeName(seg[2]);
@@ -83,6 +83,7 @@ internal sealed class HttpStandIns
         string op = "";
         foreach (string suffix in new[] { ":/content", ":/children" })
             if (rest.EndsWith(suffix)) { op = suffix[2..]; rest = rest[..^suffix.Length]; }
+        if (rest == "/children") (op, rest) = ("children", "");
         string rel = rest.TrimStart(':').Trim('/').TrimEnd(':').Trim('/');
         string driveRoot = Path.Combine(state, "drive", driveId);
         string full = Path.GetFullPath(Path.Combine(driveRoot, rel));
@@ -108,32 +109,42 @@ internal sealed class HttpStandIns
             else await GraphError(c, 404, itemNotFound, "The resource could not be found.");
             return;
         }
-        if (method == "PUT" && rel != "" && op != "children")
+        if (method == "PUT" && rel != "" && op == "content")
         {
             byte[] body;
             using (var ms = new MemoryStream()) { await c.Request.Body.CopyToAsync(ms); body = ms.ToArray(); }
             int status;
             lock (gate)
             {
-                if (op == "content")
-                {
-                    if (Directory.Exists(full)) status = 409;
-                    else
-                    {
-                        status = File.Exists(full) ? 200 : 201;
-                        Directory.CreateDirectory(Path.GetDirectoryName(full)!);
-                        File.WriteAllBytes(full, body);
-                    }
-                }
-                else if (File.Exists(full)) status = 409;
+                if (Directory.Exists(full)) status = 409;
                 else
                 {
-                    status = Directory.Exists(full) ? 200 : 201;
-                    Directory.CreateDirectory(full);
+                    status = File.Exists(full) ? 200 : 201;
+                    Directory.CreateDirectory(Path.GetDirectoryName(full)!);
+                    File.WriteAllBytes(full, body);
                 }
             }
-            if (status == 409) await GraphError(c, 409, "nameAlreadyExists", "An item of the other kind already exists at this path.");
+            if (status == 409) await GraphError(c, 409, "nameAlreadyExists", "A folder already exists at this path.");
             else await Json(c, status, DriveItem(driveId, rel));
+            return;
+        }
+        // POST .../children with {"name": ..., "folder": {}} makes one folder in an existing parent.
+        if (method == "POST" && op == "children")
+        {
+            var item = await JsonNode.ParseAsync(c.Request.Body) as JsonObject;
+            string name = (string?)item?["name"] ?? "";
+            if (item?["folder"] == null || name is "" or "." or ".." || name.IndexOfAny(['/', '\\']) >= 0)
+            { await GraphError(c, 400, "invalidRequest", "A folder name and facet are required."); return; }
+            if (!Directory.Exists(full)) { await GraphError(c, 404, itemNotFound, "The resource could not be found."); return; }
+            bool taken;
+            lock (gate)
+            {
+                string child = Path.Combine(full, name);
+                taken = File.Exists(child) || Directory.Exists(child);
+                if (!taken) Directory.CreateDirectory(child);
+            }
+            if (taken) await GraphError(c, 409, "nameAlreadyExists", "An item with this name already exists.");
+            else await Json(c, 201, DriveItem(driveId, rel == "" ? name : rel + "/" + name));
             return;
         }
         await GraphError(c, 405, "invalidRequest", "Method not allowed");

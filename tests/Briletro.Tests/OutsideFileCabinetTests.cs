@@ -27,12 +27,12 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
     private static readonly string[] Libraries =
         { "cabinet-a https://files-tenant.example/sites/DocumentCabinet/cabinet-a", "cabinet-b https://files-tenant.example/sites/DocumentCabinet/cabinet-b" };
 
-    private Task<SharePointFileUploadViewModel> Upload(string folder, params byte[][] files) => app.With<IFileCabinetRepository, SharePointFileUploadViewModel>(r => r.UploadFiles(
+    private Task<SharePointFileUploadViewModel> Upload(string[] folders, params byte[][] files) => app.With<IFileCabinetRepository, SharePointFileUploadViewModel>(r => r.UploadFiles(
         new SharePointFileUploadViewModel
         {
             Result = new Result { LibraryId = "cabinet-a" },
-            FileListModel = files.Select(f => new FilesDetails { FileData = f, FileModel = new SharepointFileStructureLocalReference
-                { DocumentType = "W2", Year = "2023", ClientId = "55", Brand = "taxleaf", OfficeId = "10", ClientType = "company", SharepointFolderName = folder, FileType = "pdf" } }).ToList()
+            FileListModel = files.Select((f, i) => new FilesDetails { FileData = f, FileModel = new SharepointFileStructureLocalReference
+                { DocumentType = "W2", Year = "2023", ClientId = "55", Brand = "taxleaf", OfficeId = "10", ClientType = "company", SharepointFolderName = folders[i], FileType = "pdf" } }).ToList()
         }));
 
     [Fact] // J56
@@ -45,7 +45,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
             db.SharepointFileStructureLocalReferences.Add(new SharepointFileStructureLocalReference { FileName = "2023-W2-55" });
         });
 
-        var result = await Upload("W2", "%PDF w2"u8.ToArray(), "%PDF w2b"u8.ToArray());
+        var result = await Upload(["W2", "W2"], "%PDF w2"u8.ToArray(), "%PDF w2b"u8.ToArray());
         Assert.Equal((200, false, "File Added"), (result.StatusCode, result.FailureStatus, result.Massage));
         Assert.Equal(new[] { "%PDF w2", "%PDF w2b" }, new[] { "2023-W2-55-1.pdf", "2023-W2-55-2.pdf" }.Select(f => File.ReadAllText(Path.Combine(folder, f))));
         List<SharepointFileStructureLocalReference> rows = null;
@@ -55,12 +55,13 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
     }
 
     [Fact] // J56
-    public async Task UploadFiles_returns_404_and_records_nothing_when_drive_folder_missing()
+    public async Task UploadFiles_returns_404_and_records_no_file_of_the_batch_when_a_drive_folder_is_missing()
     {
-        var result = await Upload("Missing", "%PDF"u8.ToArray());
+        Directory.CreateDirectory(Drive("cabinet-a", "Live", "taxleaf", "10", "company", "55", "Kept"));
+        var result = await Upload(["Kept", "Missing"], "%PDF"u8.ToArray(), "%PDF"u8.ToArray());
         Assert.Equal((404, true, "Folder does not exist"), (result.StatusCode, result.FailureStatus, result.Massage));
         Assert.False(Directory.Exists(Drive("cabinet-a", "Live", "taxleaf", "10", "company", "55", "Missing")));
-        await app.Db(async db => Assert.False(await db.SharepointFileStructureLocalReferences.AnyAsync(_ => _.SharepointFolderName == "Missing")));
+        await app.Db(async db => Assert.False(await db.SharepointFileStructureLocalReferences.AnyAsync(_ => _.SharepointFolderName == "Missing" || _.SharepointFolderName == "Kept")));
     }
 
     [Fact] // J57
@@ -126,6 +127,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
     public async Task CreateFolderIfNotExist_creates_missing_folder_and_accepts_existing_one()
     {
         var token = await Token();
+        Directory.CreateDirectory(Drive("cabinet-a", "Live"));
         Task<bool> Create() => app.With<IFileCabinetRepository, bool>(r => r.CreateFolderIfNotExist("cabinet-a", "Live/New Client", token.AccessToken));
         Assert.True(await Create());
         Assert.True(Directory.Exists(Drive("cabinet-a", "Live", "New Client")));

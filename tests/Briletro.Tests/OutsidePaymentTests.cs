@@ -20,6 +20,8 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
         File.WriteAllBytes(file, bytes);
     }
 
+    private static string[] Temps() => Directory.GetFiles(Path.GetTempPath(), "*.tmp");
+
     private JsonNode Stored(params string[] path) => JsonNode.Parse(File.ReadAllText(Path.Combine([si.State, .. path])));
 
     private Task<ClientDocumentsViewModel> Sign(bool company, int templateId) => app.With<IPaymentRepository, ClientDocumentsViewModel>(r =>
@@ -38,8 +40,10 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
             db.TaxReturnSigningTransactions.Add(new TaxReturnSigningTransaction { TaxTemplateId = 7, OrderId = 70 });
         });
 
+        var temps = Temps();
         var first = await Sign(false, 7);
         Assert.Equal((200, "Successfully received signing link"), (first.StatusCode, first.Massage));
+        Assert.Empty(Temps().Except(temps));
         TaxReturnSigningTemplate template = null; TaxReturnSigningTransaction tx = null;
         await app.Db(async db => (template, tx) = (await db.TaxReturnSigningTemplates.SingleAsync(), await db.TaxReturnSigningTransactions.SingleAsync()));
         Assert.Equal(template.SignnowDocumentId2, tx.RecipientDocId2);
@@ -75,8 +79,10 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
                 new TaskIpForSigantureCoordinate { ServiceId = 4, TaskId = 6, PageNumber = 3, SigantureCoordinates = "[{\"posizioneX\":50,\"posizioneY\":60}]" });
         });
 
+        var temps = Temps();
         var result = await Sign(true, 9);
         Assert.Equal((200, "Successfully received signing link"), (result.StatusCode, result.Massage));
+        Assert.Empty(Temps().Except(temps));
         GovtDocumentSigningTemplate template = null; GovtSigningTransaction tx = null;
         await app.Db(async db => (template, tx) = (await db.GovtDocumentSigningTemplates.SingleAsync(), await db.GovtSigningTransactions.SingleAsync()));
         Assert.Equal(template.SignnowDocumentId2, tx.RecipientDocId2);

@@ -123,7 +123,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         await app.Db(async db => db.AddRange(office, listed, officeOnly));
         await app.Db(async db => db.AddRange(new OfficeStaff { OfficeId = office.Id, StaffId = officeOnly.Id }, new WebMember { OfficeId = office.Id, StaffIds = $"{listed.Id}" }));
 
-        Assert.Equal(200, (await AddLead(Lead("https://kissimmee.veltador.com/en-us/contact?gclid=abc", "kim@lead.example", ("Name", "Kim Client")))).StatusCode);
+        Assert.Equal(200, (await AddLead(Lead("https://kissimmee.veltador.com/en-us/contact?gclid=abc", null, ("Name", "Kim Client"), ("Email", "kim@lead.example")))).StatusCode);
         await app.Db(async db =>
         {
             var lead = await db.LeadManagements.SingleAsync(l => l.Email == "kim@lead.example");
@@ -234,12 +234,12 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         var result = await app.With<IRequestRepository, RequestSOSViewModel>(r => r.AddSOS(new RequestSOSViewModel
         {
             ActionId = 77, SOSMassage = "urgent", UserId = user.Id, OfficeId = 5, OfficeName = "Office Five", StaffId = [21, 22],
-            UploadFileModel = new UploadFile { FileData = [9], FileName = "proof.pdf", FileType = "pdf", Brand = "Caldetia", OfficeId = "5", ClientType = "company", ClientId = "C9" }
+            UploadFileModel = new UploadFile { FileData = [9], FileName = "proof #2.pdf", FileType = "pdf", Brand = "Caldetia", OfficeId = "5", ClientType = "company", ClientId = "C9" }
         }));
         Assert.Equal((200, "SOS Added Successfully"), (result.StatusCode, result.Massage));
 
         var now = DateTime.Now;
-        var name = $"{now.Year}-{now.Month}-{now:MMM}-SOS-C9-proof.pdf-";
+        var name = $"{now.Year}-{now.Month}-{now:MMM}-SOS-C9-proof #2.pdf";
         Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(Path.Combine(folder, name)));
         await app.Db(async db =>
         {

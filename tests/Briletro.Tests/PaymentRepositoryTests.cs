@@ -99,6 +99,8 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         await app.Db(async db => { db.Staff.Add(staff); await db.SaveChangesAsync(); });
         await app.Db(async db =>
         {
+            db.GuestUserLists.Add(new GuestUserList { ClientId = 76, StaffId = staff.Id, Client = "C-76" });
+            await db.SaveChangesAsync();
             db.GuestUserLists.Add(new GuestUserList { ClientId = 77, StaffId = staff.Id, Client = "C-77" });
             db.OfficeStaffs.Add(new OfficeStaff { StaffId = staff.Id, OfficeId = 4 });
         });
