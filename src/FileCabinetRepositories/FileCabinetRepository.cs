@@ -38,7 +38,7 @@ namespace Briletro.Repo.FileCabinetRepositories
                 {
                     if (objModel.FolderInfo.DocumentTypeIds != null)
                     {
-                        List<int> DocumentIdList = objModel.FolderInfo.DocumentTypeIds.Split(',').Select(int.Parse).ToList();
+                        List<int> DocumentIdList = objModel.FolderInfo.DocumentTypeIds.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
                         var documentInfo = await dbcon.ManageDocumentTypes.Where(x => DocumentIdList.Contains(x.Id)).ToListAsync();
                         if (DocumentIdList.Any())
                         {

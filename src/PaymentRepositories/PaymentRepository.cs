@@ -102,6 +102,7 @@ namespace Briletro.Repo.PaymentRepositories
                 if (getSingingInfo == null)
                 {
                     objModel.Massage = "Template not found";
+                    return objModel;
                 }
 
                 // Extract necessary information

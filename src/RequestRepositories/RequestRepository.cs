@@ -274,6 +274,12 @@ namespace Briletro.Repo.RequestRepositories
                         objModel.StatusCode = 404;
                     }
                 }
+                else
+                {
+                    objModel.FailureStatus = true;
+                    objModel.Massage = "Staff Not Found";
+                    objModel.StatusCode = 404;
+                }
             }
             catch (Exception e)
             {
@@ -398,6 +404,13 @@ namespace Briletro.Repo.RequestRepositories
                         dbcon.TrackingLogs.Add(trackingLog);
 
                         await dbcon.SaveChangesAsync();
+                    }
+                    else
+                    {
+                        objModel.Massage = "Action Not Found";
+                        objModel.FailureStatus = true;
+                        objModel.StatusCode = 404;
+                        return objModel;
                     }
                 }
                 await Transaction.CommitAsync();
@@ -804,6 +817,12 @@ namespace Briletro.Repo.RequestRepositories
                         objModel.FailureStatus = false;
                         objModel.Massage = "Staff Data Retrived";
                         objModel.StatusCode = 200;
+                    }
+                    else
+                    {
+                        objModel.FailureStatus = false;
+                        objModel.Massage = "No Data Found";
+                        objModel.StatusCode = 404;
                     }
                 }
                 else

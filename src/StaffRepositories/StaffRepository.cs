@@ -1024,7 +1024,7 @@ namespace Briletro.Repo.StaffRepositories
 
 
                     var fileContent = new ByteArrayContent(UploadedFile.FileData);
-                    var uploadFileUrl = $"{uploadUrl}{remoteFolderPath}/{UploadedFile.FileName}:/content";
+                    var uploadFileUrl = $"{uploadUrl}{remoteFolderPath}/{Uri.EscapeDataString(UploadedFile.FileName)}:/content";
                     var uploadresponse = await _httpClient.PutAsync(uploadFileUrl, fileContent);
                     if (uploadresponse.IsSuccessStatusCode)
                     {
@@ -1100,7 +1100,7 @@ namespace Briletro.Repo.StaffRepositories
 
             var library_id = data_section["library_id"];
             var GetResult = await filerepo.GetAccessTokenForGraphAPI();
-            string path = $"https://graph.microsoft.com/v1.0/drives/{library_id}/root:/Live/{ObjModel.SharepointInfo.Brand}/{ObjModel.SharepointInfo.OfficeId}/{ObjModel.SharepointInfo.ClientType}/{ObjModel.SharepointInfo.ClientId}/{ObjModel.SharepointInfo.SharepointFolderName}/{ObjModel.SharepointInfo.FileName}";
+            string path = $"https://graph.microsoft.com/v1.0/drives/{library_id}/root:/Live/{ObjModel.SharepointInfo.Brand}/{ObjModel.SharepointInfo.OfficeId}/{ObjModel.SharepointInfo.ClientType}/{ObjModel.SharepointInfo.ClientId}/{ObjModel.SharepointInfo.SharepointFolderName}/{Uri.EscapeDataString(ObjModel.SharepointInfo.FileName ?? string.Empty)}";
             try
             {
                 _httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", GetResult.AccessToken);

@@ -29,6 +29,8 @@ public class FileCabinetRepositoryTests : IClassFixture<AppFixture>
         var listed = await Get($"{types[0].Id}, {types[2].Id},{types[2].Id + 10}");
         Assert.Equal(new[] { "K1", "W2" }, listed.DocumentInfo.Select(d => d.DocumentType).Order());
         Assert.Null((await Get(null)).DocumentInfo);
+        var empty = await Get("");
+        Assert.Equal((null, null), (empty.StatusCode, empty.DocumentInfo));
     }
 
     [Fact] // J53

@@ -55,6 +55,7 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
         Assert.Equal(tx.FieldInviteId, (string)doc["invites"][0]["id"]);
         Assert.Equal(first.InviteLink, (string)doc["invites"][0]["link"]);
 
+        Assert.Equal("Template not found", (await Sign(false, 99)).Massage);
         var again = await Sign(false, 7);
         Assert.Equal(200, again.StatusCode);
         Assert.StartsWith($"https://app.signnow.com/webapp/document/{tx.RecipientDocId2}/invite?invite_id={tx.FieldInviteId}&", again.InviteLink);

@@ -183,20 +183,20 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
             ActionClientListModel = new ActionClientList { ClientType = 1 },
             ActionStaffModel = new ActionStaff { StaffId = 11 },
             ActionNoteListModel = [new ActionNote { Note = "first" }, new ActionNote { Note = "second" }],
-            UploadFileModel = new UploadFile { FileData = [1, 2, 3], FileName = "id-card.pdf", FileType = "pdf", Brand = "Caldetia", OfficeId = "5", ClientType = "company", ClientId = "C1", SharepointFolderName = "Requests", UserId = staff.Id }
+            UploadFileModel = new UploadFile { FileData = [1, 2, 3], FileName = "id card #1.pdf", FileType = "pdf", Brand = "Caldetia", OfficeId = "5", ClientType = "company", ClientId = "C1", SharepointFolderName = "Requests", UserId = staff.Id }
         };
         var submitted = await app.With<IStaffRepository, RequetViewModel>(r => r.SubmitRequest(request));
         Assert.Equal((200, "Submit Request Sent"), (submitted.StatusCode, submitted.Massage));
-        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "id-card.pdf")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "id card #1.pdf")));
 
         var read = await app.With<IStaffRepository, RequetViewModel>(r => r.GetRequestById(new RequetViewModel { ActionModel = new Action { Id = submitted.ActionModel.Id } }));
         Assert.Equal((200, "Need a form", "C1", 11u), (read.StatusCode, read.ActionModel.Subject, read.ActionClientListModel.ClientId, read.ActionStaffModel.StaffId));
         Assert.Equal(new[] { "first", "second" }, read.ActionNoteListModel.Select(n => n.Note));
         Assert.All(read.ActionNoteListModel.Select(n => n.AddedAt.Value).Append(read.ActionModel.CreationDate), t => Assert.InRange(t, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5)));
         var file = Assert.Single(read.ActionFileList);
-        Assert.Equal(("id-card.pdf", submitted.ActionModel.Id.ToString(), "Rae Q"), (file.FileModel.FileName, file.FileModel.SectionId, file.FileModel.UploadedByName));
+        Assert.Equal(("id card #1.pdf", submitted.ActionModel.Id.ToString(), "Rae Q"), (file.FileModel.FileName, file.FileModel.SectionId, file.FileModel.UploadedByName));
         Assert.True(file.FileData.Status);
-        Assert.Equal("id-card.pdf", Assert.Single(file.FileData.DriveItemList).Name);
+        Assert.Equal("id card #1.pdf", Assert.Single(file.FileData.DriveItemList).Name);
     }
 
     [Fact] // J25
@@ -270,6 +270,10 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
 
         var bad = await app.With<IRequestRepository, RequestContactViewModel>(r => r.SendContact(Contact("carla-at-nowhere")));
         Assert.Equal((500, true, "Give Proper Email Address"), (bad.StatusCode, bad.FailureStatus, bad.Massage));
+        var nobody = Contact("carla@northdesk.example");
+        nobody.ReceiverStaffId = staff.Id + 100;
+        nobody = await app.With<IRequestRepository, RequestContactViewModel>(r => r.SendContact(nobody));
+        Assert.Equal((404, true, "Staff Not Found"), (nobody.StatusCode, nobody.FailureStatus, nobody.Massage));
     }
 
     [Fact] // J63

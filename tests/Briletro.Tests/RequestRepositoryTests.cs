@@ -78,6 +78,9 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         var log = await Read(db => db.TrackingLogs.SingleAsync(l => l.SectionId == action.Id));
         Assert.Equal((7u, 2u, action.Id, "actions"), (log.StuffId, log.StatusValue, log.SectionId, log.RelatedTableName));
         Assert.InRange(log.CreatedTime, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5));
+
+        var missing = await Run(r => r.UpdateActionStatus(new RequetViewModel { ActionModel = new Action { Id = action.Id + 100, Status = 2, ClientId = "7" } }));
+        Assert.Equal((404, true, "Action Not Found"), (missing.StatusCode, missing.FailureStatus, missing.Massage));
     }
 
     [Fact] // J36
@@ -162,11 +165,12 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         var staff = new[] { ("1", 1), ("5", 1), ("2", 0), ("3", 1), ("1", 1) }
             .Select(s => new Staff { FirstName = "S" + s.Item1, Type = s.Item1, Status = s.Item2 }).ToArray();
         await app.Db(async db => db.Staff.AddRange(staff));
-        await app.Db(async db => db.OfficeStaffs.AddRange(staff.Select((s, i) => new OfficeStaff { OfficeId = i < 4 ? 3 : 4, StaffId = s.Id })));
+        await app.Db(async db => db.OfficeStaffs.AddRange(staff.Select((s, i) => new OfficeStaff { OfficeId = i < 4 ? 3 : 4, StaffId = s.Id }).Append(new OfficeStaff { OfficeId = 6, StaffId = staff[2].Id })));
 
         var result = await Run(r => r.AssignedStaffList(new SOSAssignedStaffListViewModel { OfficeId = 3 }));
         Assert.Equal(200, result.StatusCode);
         Assert.Equal(new[] { staff[0].Id, staff[3].Id }, result.StaffList.Select(s => s.Id).Order());
+        Assert.Equal(404, (await Run(r => r.AssignedStaffList(new SOSAssignedStaffListViewModel { OfficeId = 6 }))).StatusCode);
     }
 
     [Fact] // J42
