@@ -70,8 +70,8 @@ namespace Briletro.Repo.WebRepositories
                     }
 
                     Existslead.TypeOfContact = objModel.LeadManagementModel.TypeOfContact == 0 ? Existslead.TypeOfContact : objModel.LeadManagementModel.TypeOfContact;
-                    Existslead.State = objModel.StateName != null ? await dbcon.States.Where(_ => _.StateName == objModel.StateName).Select(_ => _.Id).FirstOrDefaultAsync() : Existslead.State;
-                    Existslead.Country = objModel.CountryName != null ? (await dbcon.Countrys.Where(_ => _.CountryName == objModel.CountryName).Select(_ => _.Id).FirstOrDefaultAsync()).ToString() : Existslead.Country;
+                    Existslead.State = objModel.StateName != null ? await dbcon.States.Where(_ => _.StateName == objModel.StateName).Select(_ => (int?)_.Id).FirstOrDefaultAsync() ?? Existslead.State : Existslead.State;
+                    Existslead.Country = objModel.CountryName != null ? (await dbcon.Countrys.Where(_ => _.CountryName == objModel.CountryName).Select(_ => (int?)_.Id).FirstOrDefaultAsync())?.ToString() ?? Existslead.Country : Existslead.Country;
 
 
                     if (objModel.LeadManagementModel.LanguageName != null)

@@ -91,10 +91,10 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((10, 11, "12", "13", "Greek", 14, 15, "Kim Ray"), (l.StaffRequestedBy, l.State, l.Country, l.Language, l.LanguageName, l.TypeOfContact, l.EventId, l.LeadName));
 
         await Update(new LeadManagementViewModel { LeadManagementModel = new LeadManagement { Phone1 = "555-3", City = "Nowhere", LanguageName = "Klingon", CategoryName = "None" },
-            LeadTypeName = "None", ServiceName = "None", PartnerName = "No One", ManagerName = "No One", StaffName = "No One" });
+            LeadTypeName = "None", ServiceName = "None", PartnerName = "No One", ManagerName = "No One", StaffName = "No One", StateName = "None", CountryName = "None" });
         l = await Lead(lead.Id);
         Assert.Equal((2, "1", "Sample Office", 1, "1", "English"), (l.BrandId, l.Office, l.City, l.Type, l.Language, l.LanguageName));
-        Assert.Equal((6, 7, 8, "9", 10), (l.CategoryId, l.ServiceId, l.PartnerManager, l.LeadManager, l.StaffRequestedBy));
+        Assert.Equal((6, 7, 8, "9", 10, 11, "12"), (l.CategoryId, l.ServiceId, l.PartnerManager, l.LeadManager, l.StaffRequestedBy, l.State, l.Country));
 
         var missing = await Update(new LeadManagementViewModel { LeadManagementModel = new LeadManagement { Phone1 = "555-404" } });
         Assert.Equal((404, true, "Lead Not Found"), (missing.StatusCode, missing.FailureStatus, missing.Massage));
