@@ -21,7 +21,7 @@ public class ChatHubTests : IClassFixture<AppFixture>
         return connection;
     }
 
-    [Fact] // J1
+    [Fact]
     public async Task Broadcasts_joined_notice_and_messages_to_all_clients()
     {
         var first = new List<string>();

@@ -18,7 +18,7 @@ public class FileCabinetRepositoryTests : IClassFixture<AppFixture>
     private static IEnumerable<(string, string)> Names(SharePointFileListViewModel result) =>
         result.fileListViews.SelectMany(v => v.ReferenceFiles.Select(f => (v.GuestInfo.Client, f.FileName))).Order();
 
-    [Fact] // J52
+    [Fact]
     public async Task GetDocumentTypes_lists_the_types_in_the_folders_id_list_and_none_without_ids()
     {
         var types = new[] { "W2", "1099", "K1" }.Select(t => new ManageDocumentType { DocumentType = t }).ToArray();
@@ -33,7 +33,7 @@ public class FileCabinetRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((null, null), (empty.StatusCode, empty.DocumentInfo));
     }
 
-    [Fact] // J53
+    [Fact]
     public async Task GetFiles_groups_each_guests_files_by_client_and_type_and_404_without_guests()
     {
         await app.Db(async db => db.SharepointFileStructureLocalReferences.AddRange(File("C1", "company", "a"), File("C1", "Company", "b"),
@@ -47,7 +47,7 @@ public class FileCabinetRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, false), (none.StatusCode, none.FailureStatus));
     }
 
-    [Fact] // J54
+    [Fact]
     public async Task GetFilesByFolder_filters_by_folder_and_by_period_and_document_when_given()
     {
         await app.Db(async db => db.SharepointFileStructureLocalReferences.AddRange(File("D1", "company", "a"), File("D1", "company", "b", period: "2024"),
@@ -59,7 +59,7 @@ public class FileCabinetRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { ("D1", "a") }, Names(await Get(2023, "W2")));
     }
 
-    [Fact] // J55
+    [Fact]
     public async Task GetFolderList_orders_active_folders_hiding_internal_and_mailing_unless_unlocked()
     {
         await app.Db(async db =>

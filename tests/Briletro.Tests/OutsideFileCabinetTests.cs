@@ -35,7 +35,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
                 { DocumentType = "W2", Year = "2023", ClientId = "55", Brand = "taxleaf", OfficeId = "10", ClientType = "company", SharepointFolderName = folders[i], FileType = "pdf" } }).ToList()
         }));
 
-    [Fact] // J56
+    [Fact]
     public async Task UploadFiles_names_files_from_variable_sequence_after_taken_names_and_records_them()
     {
         string folder = Directory.CreateDirectory(Drive("cabinet-a", "Live", "taxleaf", "10", "company", "55", "W2")).FullName;
@@ -54,7 +54,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
             rows.Select(r => $"{r.FileName} {r.UploadedFrom} {r.Section} {r.Status}"));
     }
 
-    [Fact] // J56
+    [Fact]
     public async Task UploadFiles_returns_404_and_records_no_file_of_the_batch_when_a_drive_folder_is_missing()
     {
         Directory.CreateDirectory(Drive("cabinet-a", "Live", "taxleaf", "10", "company", "55", "Kept"));
@@ -64,7 +64,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         await app.Db(async db => Assert.False(await db.SharepointFileStructureLocalReferences.AnyAsync(_ => _.SharepointFolderName == "Missing" || _.SharepointFolderName == "Kept")));
     }
 
-    [Fact] // J57
+    [Fact]
     public async Task GetAccessTokenForGraphAPI_returns_token_site_id_and_libraries()
     {
         var result = await Token();
@@ -74,7 +74,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         Assert.Equal(Libraries, Mine(result.librarylist));
     }
 
-    [Fact] // J58
+    [Fact]
     public async Task GetSiteId_returns_site_guid_of_document_cabinet()
     {
         var token = await Token();
@@ -84,7 +84,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         Assert.True(Guid.TryParse(result.Id, out _));
     }
 
-    [Fact] // J59
+    [Fact]
     public async Task GetAllLibraries_lists_site_drives()
     {
         var token = await Token();
@@ -93,7 +93,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         Assert.Equal(Libraries, Mine(result.librarylist));
     }
 
-    [Fact] // J60
+    [Fact]
     public async Task GetAllLibraryFiles_lists_client_folder_files_within_dates()
     {
         string[] folder = { "cabinet-b", "Live", "taxleaf", "10", "company", "56", "Tax" };
@@ -114,7 +114,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         Assert.Empty((await List(DateTime.UtcNow.AddDays(1), DateTime.UtcNow.AddDays(2))).DriveItemList);
     }
 
-    [Fact] // J61
+    [Fact]
     public async Task UplaodLibraryFile_puts_file_data_into_library()
     {
         var token = await Token();
@@ -123,7 +123,7 @@ public class OutsideFileCabinetTests : IClassFixture<AppFixture>
         Assert.Equal("png"u8.ToArray(), File.ReadAllBytes(Drive("cabinet-b", "ERP-CRM Enhancement (ERP Dev)", "test.png")));
     }
 
-    [Fact] // J62
+    [Fact]
     public async Task CreateFolderIfNotExist_creates_missing_folder_and_accepts_existing_one()
     {
         var token = await Token();

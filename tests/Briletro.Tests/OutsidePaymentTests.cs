@@ -27,7 +27,7 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
     private Task<ClientDocumentsViewModel> Sign(bool company, int templateId) => app.With<IPaymentRepository, ClientDocumentsViewModel>(r =>
         company ? r.SignNewCompanyFormation(new ClientDocumentsViewModel { TemplateId = templateId }) : r.SignProjectDocuments(new ClientDocumentsViewModel { TemplateId = templateId }));
 
-    [Fact] // J46
+    [Fact]
     public async Task SignProjectDocuments_uploads_tax_form_with_fields_stores_ids_and_reuses_them()
     {
         Serve("sharepoint/return2023.pdf", "%PDF tax"u8.ToArray());
@@ -63,7 +63,7 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
         await app.Db(async db => Assert.Equal(rotated, (await db.SignnowConfigurations.SingleAsync(c => c.BrandName == "taxleaf")).RefreshToken));
     }
 
-    [Fact] // J47
+    [Fact]
     public async Task SignNewCompanyFormation_signs_company_template_stores_ids_reuses_them_and_reports_missing_template()
     {
         Assert.Equal("Template not found", (await Sign(true, 99)).Massage);
@@ -97,7 +97,7 @@ public class OutsidePaymentTests : IClassFixture<AppFixture>
         Assert.StartsWith($"https://app.signnow.com/webapp/document/{tx.RecipientDocId2}/invite?invite_id={tx.FieldInviteId}&", (await Sign(true, 9)).InviteLink);
     }
 
-    [Fact] // J51
+    [Fact]
     public async Task PaymentStatus_creates_unpaid_order_and_returns_its_approve_link()
     {
         await app.Db(async db => { db.Offices.Add(new Office { Id = 3, Name = "Main" }); db.OfficeStaffs.Add(new OfficeStaff { OfficeId = 3, StaffId = 5 }); });

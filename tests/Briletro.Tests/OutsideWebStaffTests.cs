@@ -51,7 +51,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         return staff;
     }
 
-    [Fact] // J5
+    [Fact]
     public async Task AddLead_stores_franchise_lead_notifies_brand_and_admin_staff_and_mails_them()
     {
         await SeedBrands();
@@ -87,7 +87,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J5
+    [Fact]
     public async Task AddLead_sets_brand_category_and_lead_source_from_page_url()
     {
         await SeedBrands();
@@ -113,7 +113,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J5
+    [Fact]
     public async Task AddLead_notifies_and_mails_the_web_member_staff_and_group_inbox_of_a_client_leads_office()
     {
         await SeedBrands();
@@ -137,7 +137,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         Assert.Contains("<td>4107</td>", (string)mails.Single(m => To(m) == "listed@staff.example")["content"][1]["value"]);
     }
 
-    [Fact] // J6
+    [Fact]
     public async Task AddMassage_stores_every_page_of_the_chat_transcript_on_the_newest_lead()
     {
         await app.Db(async db => db.LeadManagements.AddRange(new LeadManagement { Email = "chat@lead.example", LeadName = "Old Lead" },
@@ -171,7 +171,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J24 J26
+    [Fact]
     public async Task SubmitRequest_with_file_then_GetRequestById_reads_action_notes_and_file_back()
     {
         var folder = Folder("Live/Caldetia/5/company/C1/Requests");
@@ -199,7 +199,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         Assert.Equal("id card #1.pdf", Assert.Single(file.FileData.DriveItemList).Name);
     }
 
-    [Fact] // J25
+    [Fact]
     public async Task UploadRequestFile_names_file_by_document_type_avoiding_taken_names_and_fails_without_folder()
     {
         var folder = Folder("Live/Caldetia/5/company/C2/Taxes");
@@ -226,7 +226,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         Assert.Equal((false, "File Upload Failed"), (missing.IsSuccess, missing.ResponseMassage));
     }
 
-    [Fact] // J30
+    [Fact]
     public async Task AddSOS_stores_message_assigned_staff_and_file()
     {
         var folder = Folder("Live/Caldetia/5/company/C9/Temporary Folder 1");
@@ -251,7 +251,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J32
+    [Fact]
     public async Task SendContact_mails_the_staff_member_and_rejects_an_address_without_domain()
     {
         var staff = await AddStaff(new Staff { User = "desk@staff.example", FirstName = "Dee", MiddleName = "M", LastName = "Desk" });
@@ -276,7 +276,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         Assert.Equal((404, true, "Staff Not Found"), (nobody.StatusCode, nobody.FailureStatus, nobody.Massage));
     }
 
-    [Fact] // J63
+    [Fact]
     public async Task GetSignNowAccessToken_refreshes_and_saves_rotated_refresh_token()
     {
         await app.Db(async db => db.SignnowConfigurations.AddRange(new SignnowConfiguration { BrandName = "taxleaf", EnvType = "DEV", RefreshToken = "dev" },
@@ -290,7 +290,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         Assert.Equal("", none["ACCESS_TOKEN"]);
     }
 
-    [Fact] // J64
+    [Fact]
     public async Task Execute_sends_through_mail_api_and_logs_the_response()
     {
         var email = new Email { FromEmail = "info@brand-one.example", SenderName = "Veltador", ToEmail = "to@client.example", ReceiverName = "Tom", Subject = "Api mail", MsgBody = "<p>Hello</p>" };
@@ -306,7 +306,7 @@ public class OutsideWebStaffTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J65
+    [Fact]
     public async Task SendEmail_delivers_over_smtp()
     {
         var email = new Email { ToEmail = "smtp@client.example", Subject = "Smtp mail", MsgBody = "<b>Body text</b>" };

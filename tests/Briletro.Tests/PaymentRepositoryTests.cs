@@ -32,7 +32,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         app.With<IPaymentRepository, AddPaymentViewModel>(r => r.AddPayment(new AddPaymentViewModel
         { PaymentHistoryInfo = new PaymentHistory { InvoiceId = invoiceId, PaymentType = type, CreatedBy = createdBy } }));
 
-    [Fact] // J44
+    [Fact]
     public async Task GetPendingList_lists_signing_transactions_by_template_and_order()
     {
         await app.Db(async db => db.TaxReturnSigningTransactions.AddRange(
@@ -42,7 +42,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { (4, "40"), (5, "50") }, list.DocumentList.Select(d => (d.TemplateId, d.OrderId)).OrderBy(d => d));
     }
 
-    [Fact] // J45
+    [Fact]
     public async Task GetCompletedList_lists_completed_documents_by_template_and_order()
     {
         await app.Db(async db => db.TaxReturnCompletedDocuments.AddRange(
@@ -52,7 +52,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { (6, "60"), (7, "70") }, list.DocumentList.Select(d => (d.TemplateId, d.OrderId)).OrderBy(d => d));
     }
 
-    [Fact] // J48
+    [Fact]
     public async Task AddPayment_records_each_service_paid_and_tracks_paypal_and_404_without_invoice()
     {
         var invoice = await Invoice(100, "n", 0, "40", "60");
@@ -71,7 +71,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, "No Invoice Found"), (missing.StatusCode, missing.Massage));
     }
 
-    [Fact] // J48
+    [Fact]
     public async Task AddPayment_sets_invoice_collection_and_recurring_plan_paid_in_full_or_partly()
     {
         var full = await Invoice(100, "y", 0, "40", "60");
@@ -92,7 +92,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J48
+    [Fact]
     public async Task AddPayment_adds_an_action_for_the_clients_office()
     {
         var staff = new Staff { FirstName = "Ann", LastName = "Lee" };
@@ -118,7 +118,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J49
+    [Fact]
     public async Task GetCoupons_lists_the_brand_and_offices_coupons_and_404_when_none_match()
     {
         await app.Db(async db => db.Coupons.AddRange(new Coupon { BrandName = "B", Office = "1", CouponCode = "A1" },
@@ -134,7 +134,7 @@ public class PaymentRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, false), (none.StatusCode, none.FailureStatus));
     }
 
-    [Fact] // J50
+    [Fact]
     public async Task GetPaymentType_lists_all_payment_types()
     {
         await app.Db(async db => db.PaymentTypes.AddRange(new PaymentType { Id = 3 }, new PaymentType { Id = 5 }));

@@ -22,7 +22,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         return value;
     }
 
-    [Fact] // J31
+    [Fact]
     public async Task GetNotifications_words_each_notification_from_its_own_row_and_404_when_none()
     {
         var now = DateTime.Now;
@@ -40,7 +40,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, false), (none.StatusCode, none.FailureStatus));
     }
 
-    [Fact] // J33
+    [Fact]
     public async Task UpdateNotes_sets_text_and_keeps_read_status_when_zero()
     {
         var notes = new[] { new ActionNote { ActionId = 1, Note = "a", ReadStatus = 1 }, new ActionNote { ActionId = 1, Note = "b", ReadStatus = 1 } };
@@ -53,7 +53,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { ("a2", 1), ("b2", 2) }, rows.Select(n => (n.Note, n.ReadStatus)));
     }
 
-    [Fact] // J34
+    [Fact]
     public async Task AddNotes_stores_each_note_unread()
     {
         var result = await Run(r => r.AddNotes(new NoteListViewModel { ActionNoteList = new() {
@@ -66,7 +66,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.All(rows, n => Assert.NotNull(n.AddedAt));
     }
 
-    [Fact] // J35
+    [Fact]
     public async Task UpdateActionStatus_sets_status_and_logs_it()
     {
         var action = new Action { Subject = "s", Status = 0, CreationDate = DateTime.Now };
@@ -83,7 +83,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, true, "Action Not Found"), (missing.StatusCode, missing.FailureStatus, missing.Massage));
     }
 
-    [Fact] // J36
+    [Fact]
     public async Task ViewActionLogs_lists_the_actions_logs_with_status_names()
     {
         await app.Db(async db => db.TrackingLogs.AddRange(
@@ -97,7 +97,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { (7u, "Started", 903u), (8u, "Canceled", 903u) }, result.logList.OrderBy(l => l.Id).Select(l => (l.ClientId, l.StatusName, l.ActionId)));
     }
 
-    [Fact] // J37
+    [Fact]
     public async Task GetActionStatus_lists_the_statuses()
     {
         var result = await Run(r => r.GetActionStatus());
@@ -105,7 +105,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { (0, "New"), (1, "Started"), (2, "Completed"), (6, "Resolved"), (7, "Canceled") }, result.StatusList.Select(s => (s.StatusId, s.StatusName)));
     }
 
-    [Fact] // J38
+    [Fact]
     public async Task UpdateNotificationReadStatus_marks_the_given_rows_read()
     {
         var actions = new[] { new Action { Subject = "a" }, new Action { Subject = "b" } };
@@ -125,7 +125,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.True(await Read(db => db.ClientNotifications.Where(n => n.Id == note.Id).Select(n => n.IsNotificationRead).SingleAsync()));
     }
 
-    [Fact] // J39
+    [Fact]
     public async Task NotificationDashboard_merges_the_clients_unread_notifications()
     {
         var now = DateTime.Now;
@@ -146,7 +146,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
             result.ListModel.Select(n => (n.TableFrom, n.Subject)));
     }
 
-    [Fact] // J40
+    [Fact]
     public async Task GetOfficeFolders_lists_active_office_folders_in_serial_order()
     {
         var folders = new[] { ("A", "Office", "0"), ("B", "Office", "0"), ("C", "Office", "1"), ("D", "Client", "0") }
@@ -159,7 +159,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { "B", "A" }, result.AzureFoldersInfo.Select(f => f.AzureFolderName));
     }
 
-    [Fact] // J41
+    [Fact]
     public async Task AssignedStaffList_lists_active_non_client_staff_of_the_office()
     {
         var staff = new[] { ("1", 1), ("5", 1), ("2", 0), ("3", 1), ("1", 1) }
@@ -173,7 +173,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(404, (await Run(r => r.AssignedStaffList(new SOSAssignedStaffListViewModel { OfficeId = 6 }))).StatusCode);
     }
 
-    [Fact] // J42
+    [Fact]
     public async Task UpdateSOS_sets_post_or_reply()
     {
         var sos = new SosNotification { Msg = "help", PostOrReply = 1 };
@@ -185,7 +185,7 @@ public class RequestRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(("help", 2), (row.Msg, row.PostOrReply));
     }
 
-    [Fact] // J43
+    [Fact]
     public async Task DeleteSOS_removes_only_that_sos()
     {
         var sos = new[] { new SosNotification { Msg = "a" }, new SosNotification { Msg = "b" } };

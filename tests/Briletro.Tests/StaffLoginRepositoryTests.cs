@@ -11,7 +11,7 @@ public class StaffLoginRepositoryTests : IClassFixture<AppFixture>
     private readonly AppFixture app;
     public StaffLoginRepositoryTests(AppFixture app) => this.app = app;
 
-    [Fact] // J13
+    [Fact]
     public async Task GetCountries_lists_in_sort_order_and_404_when_empty()
     {
         var empty = await app.With<IStaffLoginRepositories, CountryListViewModel>(r => r.GetCountries(new CountryListViewModel()));
@@ -24,7 +24,7 @@ public class StaffLoginRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { "Italy", "Spain" }, list.CountryList.Select(c => c.CountryName));
     }
 
-    [Fact] // J14
+    [Fact]
     public async Task GetInterests_lists_every_interest_area()
     {
         await app.Db(async db => db.ClientInterestedAreas.AddRange(new ClientInterestedArea(), new ClientInterestedArea()));
@@ -32,7 +32,7 @@ public class StaffLoginRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((200, 2), (list.StatusCode, list.clientInterestedAreaList.Count));
     }
 
-    [Fact] // J15
+    [Fact]
     public async Task GetLanguages_lists_only_status_1()
     {
         await app.Db(async db => db.Languages.AddRange(new Language { Language1 = "English", Status = 1 },
@@ -42,7 +42,7 @@ public class StaffLoginRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { "English", "French" }, list.Languages.Select(l => l.Language1));
     }
 
-    [Fact] // J16
+    [Fact]
     public async Task Setup_confirms_guest_user_with_brand_and_404_without_guest_user()
     {
         var guest = new GuestUserList { StaffId = 31, ClientType = "company", ClientId = 5 };
@@ -61,7 +61,7 @@ public class StaffLoginRepositoryTests : IClassFixture<AppFixture>
         });
     }
 
-    [Fact] // J17
+    [Fact]
     public async Task GetProfessions_lists_only_status_0()
     {
         var rows = new[] { new ProfessionList { Status = "0" }, new ProfessionList { Status = "1" }, new ProfessionList { Status = "0" } };

@@ -20,7 +20,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
     private Task<StaffViewModel> Login(string user, string password) =>
         app.With<IStaffRepository, StaffViewModel>(r => r.LoginStaff(new StaffViewModel { staffview = new Staff { User = user, Password = password } }));
 
-    [Fact] // J18
+    [Fact]
     public async Task GetStaffById_returns_profile_without_token_and_404_when_absent()
     {
         await app.Db(async db => db.AddRange(Person(1801), new GuestUserList { Id = 1801, StaffId = 1801, VerificationStatus = "0" },
@@ -33,7 +33,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, false), (none.StatusCode, none.FailureStatus));
     }
 
-    [Fact] // J19
+    [Fact]
     public async Task LoginStaff_with_md5_password_returns_profile_and_token()
     {
         await app.Db(async db => db.AddRange(Person(1901, "ann@x.example"), new GuestUserList { Id = 1901, StaffId = 1901, VerificationStatus = "1" },
@@ -44,7 +44,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
         Assert.Contains(new JwtSecurityTokenHandler().ReadJwtToken(r.Token).Claims, c => c.Type == ClaimTypes.Email && c.Value == "ann@x.example");
     }
 
-    [Fact] // J19
+    [Fact]
     public async Task LoginStaff_refuses_empty_or_wrong_password_unknown_deleted_or_inactive_staff()
     {
         await app.Db(async db => db.AddRange(Person(1911, "bo"), Person(1912, "gone", deleted: "y"), Person(1913, "off", status: 0)));
@@ -55,7 +55,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
         }
     }
 
-    [Fact] // J20
+    [Fact]
     public async Task GetAssociateList_joins_active_sub_clients_with_manager_partner_and_office()
     {
         await app.Db(async db => db.AddRange(Person(2001), Person(2002), Person(2003), new Office { Id = 2001, Name = "East" },
@@ -71,7 +71,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             r.AssociateListInfo.Select(a => (a.SubClientInfo.SubClientId.Value, a.ManagerInfo.Id, a.PartnerInfo.Id, a.OfficeInfo.Name)));
     }
 
-    [Fact] // J21
+    [Fact]
     public async Task GetManagerInfo_returns_partner_manager_office_state_and_referrer()
     {
         await app.Db(async db => db.AddRange(Person(2101), Person(2102), new Office { Id = 2101, Name = "West", State = 2101 },
@@ -82,7 +82,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             (r.StatusCode, r.ManagerInfo.Id, r.PartnerInfo.Id, r.OfficeInfo.Name, r.OfficeStateInfo.StateName, r.ReferBySource, r.ReferByName));
     }
 
-    [Fact] // J22
+    [Fact]
     public async Task PaymentInfo_lists_company_collections_with_contact_titles_services_and_project()
     {
         await app.Db(async db => db.AddRange(Person(2201),
@@ -106,7 +106,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
         Assert.Empty(r.PaymentListInfoModel[1].ServiceListModel);
     }
 
-    [Fact] // J23
+    [Fact]
     public async Task IndividualOrderInfo_returns_the_individual_clients_order()
     {
         await app.Db(async db => db.AddRange(Person(2301),
@@ -122,7 +122,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             Assert.Single(p.ManagerPercentageInfo).CompanyInfo.Id, p.ServiceListModel.Count, p.ProjectInfo.Id));
     }
 
-    [Fact] // J27
+    [Fact]
     public async Task GetAllRequest_lists_guest_actions_newest_first_with_staff_client_notes_and_sos()
     {
         var now = DateTime.Now;
@@ -142,7 +142,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             sos.SosMsgInfo.Msg, Assert.Single(sos.SosStaffList).SOSAssignedStaffInfo.Id));
     }
 
-    [Fact] // J28
+    [Fact]
     public async Task IndividualClientInfo_returns_company_or_individual_details_with_payment_totals()
     {
         await app.Db(async db => db.AddRange(new Company { Id = 2801, State = 2801, Type = 2801 }, new CompanyType { Id = 2801 },
@@ -162,7 +162,7 @@ public class StaffRepositoryTests : IClassFixture<AppFixture>
             i.CitizenInfo.CountryName, i.PaymentDetails.BilledAmount, i.PaymentDetails.PendingAmount, i.PaymentDetails.TotalOrders));
     }
 
-    [Fact] // J29
+    [Fact]
     public async Task DashboardInfo_returns_guest_news_and_actions_within_dates_newest_first()
     {
         DateTime D(int y, int m) => new DateTime(y, m, 1);

@@ -12,7 +12,7 @@ public class TokenManagerTests : IClassFixture<AppFixture>
     private readonly AppFixture app;
     public TokenManagerTests(AppFixture app) => this.app = app;
 
-    [Fact] // J66
+    [Fact]
     public void CreateJWTToken_carries_role_full_name_email_issuer_and_audience()
     {
         using var scope = app.WithWebHostBuilder(b => b.UseSetting("Jwt:Issuer", "iss").UseSetting("Jwt:Audience", "aud")).Services.CreateScope();

@@ -23,7 +23,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
 
     private Task<LeadManagementViewModel> Update(LeadManagementViewModel m) => Web(r => r.UpdateLead(m));
 
-    [Fact] // J2
+    [Fact]
     public async Task GetToken_issues_a_day_long_token()
     {
         var result = await Web(r => r.GetToken());
@@ -32,7 +32,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.InRange(jwt.ValidTo, DateTime.UtcNow.AddHours(23), DateTime.UtcNow.AddHours(25));
     }
 
-    [Fact] // J3 J4
+    [Fact]
     public async Task GetRecentLeads_and_GetConfirmLeads_list_status_0_and_1_newest_first()
     {
         var leads = new[] { 0, 1, 0, 1 }.Select(s => new LeadManagement { Status = s }).ToArray();
@@ -44,7 +44,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(new[] { leads[3].Id, leads[1].Id }, confirm.LeadListModel.Select(l => l.Id));
     }
 
-    [Fact] // J7
+    [Fact]
     public async Task UpdateLead_resolves_names_on_newest_lead_with_that_phone()
     {
         var old = new LeadManagement { Phone1 = "555-1", FirstName = "Old", Status = 2 };
@@ -76,7 +76,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal(("Old", null), (o.FirstName, o.City));
     }
 
-    [Fact] // J7
+    [Fact]
     public async Task UpdateLead_keeps_fields_without_names_and_defaults_unknown_names()
     {
         var lead = new LeadManagement
@@ -100,7 +100,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, true, "Lead Not Found"), (missing.StatusCode, missing.FailureStatus, missing.Massage));
     }
 
-    [Fact] // J8
+    [Fact]
     public async Task GetWebsiteDetails_reads_office_widget_and_manager_and_404_for_unknown_office()
     {
         await app.Db(async db =>
@@ -115,7 +115,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((404, false, "Data Not Found"), (none.StatusCode, none.FailureStatus, none.Massage));
     }
 
-    [Fact] // J9
+    [Fact]
     public async Task GetServices_lists_taken_services_of_office_by_category_with_new_token()
     {
         await app.Db(async db => db.LicenseeOfficeServices.AddRange(
@@ -127,7 +127,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.NotNull(new JwtSecurityTokenHandler().ReadJwtToken(result.Token));
     }
 
-    [Fact] // J10
+    [Fact]
     public async Task GetStaffHistory_pages_and_defaults_to_first_page_of_10()
     {
         var rows = new[] { new VStaffHistory(), new VStaffHistory(), new VStaffHistory() };
@@ -139,7 +139,7 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal((1, 10, 3), (input.PageNumber, input.PageSize, all.StaffHistoryList.Count));
     }
 
-    [Fact] // J11
+    [Fact]
     public async Task GetServicePriceList_prices_each_state_from_its_source_by_state_then_service()
     {
         await app.Db(async db =>
@@ -160,6 +160,6 @@ public class WebRepositoryTests : IClassFixture<AppFixture>
         Assert.Equal("Books", list[3].Title);
     }
 
-    [Fact] // J12
+    [Fact]
     public async Task Test_reports_database_connected() => Assert.Equal("Database Connected", await Web(r => r.Test()));
 }
