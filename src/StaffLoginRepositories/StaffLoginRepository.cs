@@ -61,10 +61,10 @@ namespace Briletro.Repo.StaffLoginRepositories
             try
             {
                 // Every interest area is returned, with no status filter and no ordering.
-                var CountryList = await this.dbcon.ClientInterestedAreas.ToListAsync();
-                if (CountryList.Any())
+                var interestList = await this.dbcon.ClientInterestedAreas.ToListAsync();
+                if (interestList.Any())
                 {
-                    objModel.clientInterestedAreaList = CountryList;
+                    objModel.clientInterestedAreaList = interestList;
                     objModel.Massage = "Client Interests Data Fetched";
                     objModel.FailureStatus = false;
                     objModel.StatusCode = 200;
@@ -135,16 +135,16 @@ namespace Briletro.Repo.StaffLoginRepositories
                 {
                     // The guest user must match on staff id, client type and client id together; a
                     // match on fewer fields is treated as no user.
-                    var isCheckUserExist = await this.dbcon.GuestUserLists.
+                    var guestUser = await this.dbcon.GuestUserLists.
                         FirstOrDefaultAsync(_ => _.StaffId == objModel.StaffData.StaffId && _.ClientType == objModel.StaffData.ClientType && _.ClientId == objModel.StaffData.ClientId);
-                    if(isCheckUserExist != null)
+                    if(guestUser != null)
                     {
                         // The confirmation row and the verification flag are saved in one
                         // SaveChangesAsync and committed together below, so either both land or
                         // neither does.
                         this.dbcon.GuestClientConfirmationDatums.Add(objModel.StaffData);
-                        isCheckUserExist.VerificationStatus = "1";
-                        this.dbcon.GuestUserLists.Update(isCheckUserExist);
+                        guestUser.VerificationStatus = "1";
+                        this.dbcon.GuestUserLists.Update(guestUser);
                         await this.dbcon.SaveChangesAsync();
                         // The brand is read after the save but inside the same transaction; if no
                         // staff row has this id, BrandName is left as the type's default.

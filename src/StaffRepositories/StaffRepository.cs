@@ -108,15 +108,15 @@ namespace Briletro.Repo.StaffRepositories
             using IDbContextTransaction Transaction = await dbcon.Database.BeginTransactionAsync(IsolationLevel.Serializable);
             try
             {
-                var getManagerId = await dbcon.InternalDatums.FirstOrDefaultAsync(e => e.ReferenceId == objModel.ClientInfo.ClientId && e.Reference == objModel.ClientInfo.ClientType && e.Status == 1);
-                if (getManagerId != null)
+                var internalData = await dbcon.InternalDatums.FirstOrDefaultAsync(e => e.ReferenceId == objModel.ClientInfo.ClientId && e.Reference == objModel.ClientInfo.ClientType && e.Status == 1);
+                if (internalData != null)
                 {
                     // Get Partner Info 
-                    var GetPartnerInfo = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == getManagerId.Partner);
+                    var GetPartnerInfo = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == internalData.Partner);
 
                     // Get Manager Info
 
-                    var GetManagerInfo = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == getManagerId.Manager);
+                    var GetManagerInfo = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == internalData.Manager);
                     if (GetPartnerInfo != null)
                     {
                         objModel.PartnerInfo = GetPartnerInfo;
@@ -128,7 +128,7 @@ namespace Briletro.Repo.StaffRepositories
 
                     // Get Office Adress
 
-                    var GetOfficeDetails = await dbcon.Offices.FirstOrDefaultAsync(_ => _.Id == getManagerId.Office);
+                    var GetOfficeDetails = await dbcon.Offices.FirstOrDefaultAsync(_ => _.Id == internalData.Office);
 
                     if (GetOfficeDetails != null)
                     {
@@ -140,8 +140,8 @@ namespace Briletro.Repo.StaffRepositories
                     }
 
                     // Get Refer By
-                    objModel.ReferBySource = await dbcon.ReferredBySources.Where(_ => _.Id == getManagerId.ReferredBySource).Select(_ => _.Source).FirstOrDefaultAsync();
-                    objModel.ReferByName = getManagerId.ReferredByName;
+                    objModel.ReferBySource = await dbcon.ReferredBySources.Where(_ => _.Id == internalData.ReferredBySource).Select(_ => _.Source).FirstOrDefaultAsync();
+                    objModel.ReferByName = internalData.ReferredByName;
 
                     objModel.Massage = "Manager Data Found";
                     objModel.FailureStatus = false;
@@ -202,8 +202,8 @@ namespace Briletro.Repo.StaffRepositories
                                 var countryName = await dbcon.Countrys.Where(_ => _.Id == getContactInfo.Country).Select(_ => _.CountryName).FirstOrDefaultAsync();
 
                                 newPaymentInfo.CountryName = countryName;
-                                var ContactTitleName = await dbcon.ContactInfoTypes.Where(_ => _.Id == getContactInfo.Type).Select(_ => _.Type).FirstOrDefaultAsync();
-                                newPaymentInfo.ContactTypeName = ContactTitleName;
+                                var contactTypeName = await dbcon.ContactInfoTypes.Where(_ => _.Id == getContactInfo.Type).Select(_ => _.Type).FirstOrDefaultAsync();
+                                newPaymentInfo.ContactTypeName = contactTypeName;
                             }
 
 
@@ -249,12 +249,12 @@ namespace Briletro.Repo.StaffRepositories
                             {
                                 foreach (var managerper in getAllTitle)
                                 {
-                                    // Get Invidual Info
-                                    var getIndividual = await dbcon.Companys.FirstOrDefaultAsync(_ => _.Id == managerper.CompanyId);
+                                    // Get Company Info
+                                    var getCompany = await dbcon.Companys.FirstOrDefaultAsync(_ => _.Id == managerper.CompanyId);
 
                                     var newEntry = new ManagerPercentage
                                     {
-                                        CompanyInfo = getIndividual,
+                                        CompanyInfo = getCompany,
 
                                         PercentageInfo = managerper,
                                     };
@@ -567,12 +567,12 @@ namespace Briletro.Repo.StaffRepositories
                         {
                             foreach (var managerper in getAllTitle)
                             {
-                                // Get Invidual Info
-                                var getIndividual = await dbcon.Companys.FirstOrDefaultAsync(_ => _.Id == managerper.CompanyId);
+                                // Get Company Info
+                                var getCompany = await dbcon.Companys.FirstOrDefaultAsync(_ => _.Id == managerper.CompanyId);
 
                                 var newEntry = new ManagerPercentage
                                 {
-                                    CompanyInfo = getIndividual,
+                                    CompanyInfo = getCompany,
 
                                     PercentageInfo = managerper,
                                 };
@@ -652,24 +652,24 @@ namespace Briletro.Repo.StaffRepositories
                 {
                     foreach (var action in getAllRequest)
                     {
-                        var newAction = new RequetViewModel();
-                        newAction.SOSNotificaitonList = new List<SOSNotifications>();
+                        var newRequest = new RequetViewModel();
+                        newRequest.SOSNotificaitonList = new List<SOSNotifications>();
 
-                        newAction.ActionModel = action;
-                        newAction.ActionNoteListModel = new List<ActionNote>();
+                        newRequest.ActionModel = action;
+                        newRequest.ActionNoteListModel = new List<ActionNote>();
 
                         // Latest Staff Assign
                         var getLatestStaffAssign = await dbcon.ActionStaffs.FirstOrDefaultAsync(_ => _.ActionId == action.Id);
                         if (getLatestStaffAssign != null)
                         {
-                            newAction.ActionStaffModel = getLatestStaffAssign;
+                            newRequest.ActionStaffModel = getLatestStaffAssign;
                         }
 
                         // Latest Client Assign
                         var getLatestClientAssign = await dbcon.ActionClientLists.FirstOrDefaultAsync(_ => _.ActionId == action.Id);
                         if (getLatestClientAssign != null)
                         {
-                            newAction.ActionClientListModel = getLatestClientAssign;
+                            newRequest.ActionClientListModel = getLatestClientAssign;
                         }
 
 
@@ -678,7 +678,7 @@ namespace Briletro.Repo.StaffRepositories
                         var getActionAllNotes = await dbcon.ActionNotes.Where(_ => _.ActionId == action.Id).ToListAsync();
                         foreach (var note in getActionAllNotes)
                         {
-                            newAction.ActionNoteListModel.Add(note);
+                            newRequest.ActionNoteListModel.Add(note);
                         }
 
 
@@ -716,12 +716,12 @@ namespace Briletro.Repo.StaffRepositories
                             newSosInfo.SosMsgInfo = sos;
 
 
-                            newAction.SOSNotificaitonList.Add(newSosInfo);  // Fetch all sos notifications for each action id that has been fetched.
+                            newRequest.SOSNotificaitonList.Add(newSosInfo);  // Fetch all sos notifications for each action id that has been fetched.
                         }
                         // End
 
 
-                        objModel.RequestInfoListModel.Add(newAction);
+                        objModel.RequestInfoListModel.Add(newRequest);
                     }
                     objModel.FailureStatus = false;
                     objModel.Massage = "Request Data Found";
@@ -934,10 +934,10 @@ namespace Briletro.Repo.StaffRepositories
 
                     if (UploadedFile.DocumentType != null)
                     {
-                        var getModel = await dbcon.ManageDocumentTypes.Where(_ => _.DocumentType == UploadedFile.DocumentType).Select(_ => _.VariableSequence).FirstOrDefaultAsync();
-                        if (getModel != null)
+                        var variableSequence = await dbcon.ManageDocumentTypes.Where(_ => _.DocumentType == UploadedFile.DocumentType).Select(_ => _.VariableSequence).FirstOrDefaultAsync();
+                        if (variableSequence != null)
                         {
-                            var splittedSequence = new List<string>(getModel.Split(','));
+                            var splittedSequence = new List<string>(variableSequence.Split(','));
                             string variabletext = "";
                             foreach (string item in splittedSequence)
                             {
@@ -1039,7 +1039,7 @@ namespace Briletro.Repo.StaffRepositories
                         newModel.ClientType = UploadedFile.ClientType;
                         newModel.ClientId = UploadedFile.ClientId ?? string.Empty;
                         newModel.Section = "Action";
-                        newModel.SectionId = UploadedFile.RequestId.ToString() ?? string.Empty;
+                        newModel.SectionId = UploadedFile.RequestId.ToString();
                         newModel.Reference = "Dashboard";
                         newModel.ReferenceSubType = String.Empty;
                         newModel.SharepointFolderName = UploadedFile.SharepointFolderName;
@@ -1048,7 +1048,7 @@ namespace Briletro.Repo.StaffRepositories
                         newModel.FileName = UploadedFile.FileName;
                         newModel.FileType = UploadedFile.FileType;
                         newModel.UploadedDateTime = System.DateTime.Now;
-                        newModel.UploadedBy = UploadedFile.UserId.ToString() ?? string.Empty;
+                        newModel.UploadedBy = UploadedFile.UserId.ToString();
                         newModel.Period = fieldDictionary["period"];
                         newModel.PeriodText = fieldDictionary["period_code"];
                         newModel.Year = fieldDictionary["year"];
@@ -1088,7 +1088,7 @@ namespace Briletro.Repo.StaffRepositories
             catch (Exception ex)
             {
                 UploadedFile.IsSuccess = false;
-                UploadedFile.ResponseMassage = "File Upload Failed & " + ex.Message.ToString();
+                UploadedFile.ResponseMassage = "File Upload Failed & " + ex.Message;
                 return UploadedFile;
             }
         }
