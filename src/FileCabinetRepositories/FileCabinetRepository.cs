@@ -277,7 +277,7 @@ namespace Briletro.Repo.FileCabinetRepositories
                     if (objModel.GuestInfo.ClientType == "Business")
                         objModel.GuestInfo.ClientType = "Company";
 
-                    bool result = false;
+                    bool mailingFolderUnlocked = false;
 
                     var getInternalData = await dbcon.InternalDatums.FirstOrDefaultAsync(_ => _.ReferenceId == objModel.GuestInfo.ClientId && _.Reference == objModel.GuestInfo.ClientType);
                     if (getInternalData != null)
@@ -299,24 +299,24 @@ namespace Briletro.Repo.FileCabinetRepositories
                             {
                                 if (c.DateCompleted != null && c.DateCompleted >= DateTime.UtcNow)
                                 {
-                                    result = true;
+                                    mailingFolderUnlocked = true;
                                 }
                             }
                         }
                     }
 
-                    var isFolderUnlocked = await dbcon.AzureFolderStatusForClients.FirstOrDefaultAsync(_ => _.ClientType == objModel.GuestInfo.ClientType.ToLower()
+                    var clientFolderStatus = await dbcon.AzureFolderStatusForClients.FirstOrDefaultAsync(_ => _.ClientType == objModel.GuestInfo.ClientType.ToLower()
                                          && _.ClientId == objModel.GuestInfo.ClientId);
 
-                    if(isFolderUnlocked != null)
+                    if(clientFolderStatus != null)
                     {
-                        if (isFolderUnlocked.FolderStatus == "y")
+                        if (clientFolderStatus.FolderStatus == "y")
                         {
-                            result = true;
+                            mailingFolderUnlocked = true;
                         }
                     }
 
-                    if (result != true)
+                    if (mailingFolderUnlocked != true)
                     {
                         var mailFolder = folderNames.FirstOrDefault(folder => folder.AzureFolderName == "Mailing Correspondence");
                         if (mailFolder != null)
@@ -325,10 +325,10 @@ namespace Briletro.Repo.FileCabinetRepositories
                         }
                     }
 
-                    var folderNames1 = folderNames.FirstOrDefault(folder => folder.AzureFolderName == "Internal Documents");
-                    if (folderNames1 != null)
+                    var internalFolder = folderNames.FirstOrDefault(folder => folder.AzureFolderName == "Internal Documents");
+                    if (internalFolder != null)
                     {
-                        folderNames.Remove(folderNames1);
+                        folderNames.Remove(internalFolder);
                     }
 
                     objModel.AzureFoldersInfo = new List<AzureRenameFolderName>();
@@ -425,13 +425,13 @@ namespace Briletro.Repo.FileCabinetRepositories
                                 int IncrementDigit = 1;
                                 newFile.FileModel.FileName = fileNameFormat;
                                 var originalFileName = newFile.FileModel.FileName;
-                                SharepointFileStructureLocalReference value = await this.dbcon.SharepointFileStructureLocalReferences.FirstOrDefaultAsync(_ => _.FileName == newFile.FileModel.FileName);
-                                while (value != null)
+                                SharepointFileStructureLocalReference existingFile = await this.dbcon.SharepointFileStructureLocalReferences.FirstOrDefaultAsync(_ => _.FileName == newFile.FileModel.FileName);
+                                while (existingFile != null)
                                 {
                                     // Increment the increment digit and check again if the current file-name already exists.
                                     newFile.FileModel.FileName = originalFileName + $"-{IncrementDigit}";
                                     IncrementDigit++;
-                                    value = await this.dbcon.SharepointFileStructureLocalReferences.FirstOrDefaultAsync(_ => _.FileName == newFile.FileModel.FileName);
+                                    existingFile = await this.dbcon.SharepointFileStructureLocalReferences.FirstOrDefaultAsync(_ => _.FileName == newFile.FileModel.FileName);
                                 }
                                 string fileName = newFile.FileModel.FileName + "." + newFile.FileModel.FileType;
 

@@ -73,8 +73,8 @@ namespace Briletro.Repo.RequestRepositories
                     objModel.UploadFileModel.SOSId = newSOS.Id;
                     objModel.UploadFileModel.UserId = newSOS.AddedByUser;
                     objModel.UploadFileModel.RequestId = (uint)newSOS.ReferenceId;
-                    var sosFile = await UploadSOSFile(objModel.UploadFileModel);
-                    if (!sosFile)
+                    var fileUploaded = await UploadSOSFile(objModel.UploadFileModel);
+                    if (!fileUploaded)
                     {
                         await Transaction.RollbackAsync();
                         objModel.Massage = "SOS File Not Uploaded";
@@ -879,15 +879,15 @@ namespace Briletro.Repo.RequestRepositories
                     string remoteFolderPath = $"Live/{UploadedFile.Brand.Trim()}/{UploadedFile.OfficeId.Trim()}/{UploadedFile.ClientType.Trim()}/{UploadedFile.ClientId?.Trim()}/{UploadedFile.SharepointFolderName.Trim()}";
 
                     _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", NewResult.AccessToken);
-                    string getFolderData = uploadUrl + remoteFolderPath;
-                    HttpResponseMessage response = await _httpClient.GetAsync(getFolderData);
+                    string folderUrl = uploadUrl + remoteFolderPath;
+                    HttpResponseMessage response = await _httpClient.GetAsync(folderUrl);
 
 
                     if (response.IsSuccessStatusCode)
                     {
-                        var ByteArrayContent = new ByteArrayContent(UploadedFile.FileData);
+                        var fileContent = new ByteArrayContent(UploadedFile.FileData);
                         string uploadUrlFilePath = $"{uploadUrl}{remoteFolderPath}/{Uri.EscapeDataString(UploadedFile.FileName)}:/content";
-                        HttpResponseMessage responseFile = await _httpClient.PutAsync(uploadUrlFilePath, ByteArrayContent);
+                        HttpResponseMessage responseFile = await _httpClient.PutAsync(uploadUrlFilePath, fileContent);
 
                         if (responseFile.IsSuccessStatusCode)
                         {
@@ -900,7 +900,7 @@ namespace Briletro.Repo.RequestRepositories
                                 ClientType = UploadedFile.ClientType,
                                 ClientId = UploadedFile.ClientId ?? string.Empty,
                                 Section = "Action SOS",
-                                SectionId = UploadedFile.SOSId.ToString() ?? string.Empty,
+                                SectionId = UploadedFile.SOSId.ToString(),
                                 Reference = UploadedFile.RequestId.ToString(),
                                 ReferenceSubType = "Action Request",
                                 SharepointFolderName = UploadedFile.SharepointFolderName,
@@ -909,7 +909,7 @@ namespace Briletro.Repo.RequestRepositories
                                 FileName = UploadedFile.FileName,
                                 FileType = UploadedFile.FileType,
                                 UploadedDateTime = DateTime.Now,
-                                UploadedBy = UploadedFile.UserId.ToString() ?? string.Empty,
+                                UploadedBy = UploadedFile.UserId.ToString(),
                                 Period = PeriodCode.ToString(),
                                 PeriodText = PeriodText,
                                 Year = Year.ToString(),
