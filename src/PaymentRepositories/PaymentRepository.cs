@@ -115,17 +115,14 @@ namespace Briletro.Repo.PaymentRepositories
                 string recipientDocId2 = string.Empty;
                 string fieldInviteId = string.Empty;
 
-                if (getSingingInfo != null)
-                {
-                    brandId = getSingingInfo.ContainsKey("brand_id") ? getSingingInfo["brand_id"]?.ToString() ?? string.Empty : string.Empty;
-                    taxFormId = getSingingInfo.ContainsKey("tax_form_id") ? getSingingInfo["tax_form_id"]?.ToString() ?? string.Empty : string.Empty;
-                    attachmentId = getSingingInfo.ContainsKey("attachment_id") ? getSingingInfo["attachment_id"]?.ToString() ?? string.Empty : string.Empty;
-                    clientEmail = getSingingInfo.ContainsKey("recipient") ? getSingingInfo["recipient"]?.ToString() ?? string.Empty : string.Empty;
-                    signatureCoordinate = getSingingInfo.ContainsKey("signature_coordinate") ? getSingingInfo["signature_coordinate"]?.ToString() ?? string.Empty : string.Empty;
-                    transactionId = getSingingInfo.ContainsKey("transaction_id") ? getSingingInfo["transaction_id"]?.ToString() ?? string.Empty : string.Empty;
-                    recipientDocId2 = getSingingInfo.ContainsKey("recipient_doc_id2") ? getSingingInfo["recipient_doc_id2"]?.ToString() ?? string.Empty : string.Empty;
-                    fieldInviteId = getSingingInfo.ContainsKey("field_invite_id") ? getSingingInfo["field_invite_id"]?.ToString() ?? string.Empty : string.Empty;
-                }
+                brandId = getSingingInfo.ContainsKey("brand_id") ? getSingingInfo["brand_id"]?.ToString() ?? string.Empty : string.Empty;
+                taxFormId = getSingingInfo.ContainsKey("tax_form_id") ? getSingingInfo["tax_form_id"]?.ToString() ?? string.Empty : string.Empty;
+                attachmentId = getSingingInfo.ContainsKey("attachment_id") ? getSingingInfo["attachment_id"]?.ToString() ?? string.Empty : string.Empty;
+                clientEmail = getSingingInfo.ContainsKey("recipient") ? getSingingInfo["recipient"]?.ToString() ?? string.Empty : string.Empty;
+                signatureCoordinate = getSingingInfo.ContainsKey("signature_coordinate") ? getSingingInfo["signature_coordinate"]?.ToString() ?? string.Empty : string.Empty;
+                transactionId = getSingingInfo.ContainsKey("transaction_id") ? getSingingInfo["transaction_id"]?.ToString() ?? string.Empty : string.Empty;
+                recipientDocId2 = getSingingInfo.ContainsKey("recipient_doc_id2") ? getSingingInfo["recipient_doc_id2"]?.ToString() ?? string.Empty : string.Empty;
+                fieldInviteId = getSingingInfo.ContainsKey("field_invite_id") ? getSingingInfo["field_invite_id"]?.ToString() ?? string.Empty : string.Empty;
 
                 // If both recipientDocId2 and fieldInviteId are available, proceed to get the embedded signing link
                 if (!string.IsNullOrEmpty(recipientDocId2) && !string.IsNullOrEmpty(fieldInviteId))
@@ -459,11 +456,9 @@ namespace Briletro.Repo.PaymentRepositories
             var getSingingInfo = await signHelp.FetchNewCompanySigningInfoAsync(objModel.TemplateId);
 
             var signingFields = new Dictionary<string, string>();
-            {
-                signingFields.Add("status", "");
-                signingFields.Add("text", "");
-                signingFields.Add("link", "");
-            }
+            signingFields.Add("status", "");
+            signingFields.Add("text", "");
+            signingFields.Add("link", "");
 
             if (getSingingInfo == null)
             {
@@ -590,7 +585,7 @@ namespace Briletro.Repo.PaymentRepositories
 
                 string documentName = fileName + "-for-" + cleanRecipientIdForDocName;
                 string documentId = "";
-                string fieldInviteId2024 = "";
+                string newFieldInviteId = "";
 
 
                 // Get SignNow access token
@@ -650,19 +645,19 @@ namespace Briletro.Repo.PaymentRepositories
 
                                 // Add prefilled signature field on document
 
-                                List<SignaturePosition> newtonsoftJToken;
+                                List<SignaturePosition> signaturePositions;
                                 if (!string.IsNullOrEmpty(attachmentId))
                                 {
-                                    newtonsoftJToken = await signHelp.GetAllSignaturePositionForNewCompanyIpAttachmentsAsync(attachmentId);
+                                    signaturePositions = await signHelp.GetAllSignaturePositionForNewCompanyIpAttachmentsAsync(attachmentId);
                                 }
                                 else
                                 {
-                                    newtonsoftJToken = await signHelp.GetAllSignaturePositionForNewCompanyIpAsync(serviceId, taskIdService);
+                                    signaturePositions = await signHelp.GetAllSignaturePositionForNewCompanyIpAsync(serviceId, taskIdService);
                                 }
 
-                                if (newtonsoftJToken != null && newtonsoftJToken.Any())
+                                if (signaturePositions != null && signaturePositions.Any())
                                 {
-                                    foreach (var signatureInfo in newtonsoftJToken)
+                                    foreach (var signatureInfo in signaturePositions)
                                     {
 
                                         var parsedCoordinates = JsonConvert.DeserializeObject<List<dynamic>>(signatureInfo.SignatureCoordinates);
@@ -738,13 +733,13 @@ namespace Briletro.Repo.PaymentRepositories
 
                                         if (resultToken != null && resultToken.ContainsKey("data") && resultToken["data"][0]["id"] != null)
                                         {
-                                            fieldInviteId2024 = resultToken["data"][0]["id"];
+                                            newFieldInviteId = resultToken["data"][0]["id"];
 
                                             // Update fieldInviteId in DB
 
                                             if (getTransaction != null)
                                             {
-                                                getTransaction.FieldInviteId = fieldInviteId2024;
+                                                getTransaction.FieldInviteId = newFieldInviteId;
                                                 dbcon.GovtSigningTransactions.Update(getTransaction);
                                             }
 
@@ -761,7 +756,7 @@ namespace Briletro.Repo.PaymentRepositories
 
                                             // Create the content for the POST request
                                             var stringContent = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                                            var getInviteLink = await client.PostAsync($"{SignNowBaseUrl}/v2/documents/{documentId}/embedded-invites/{fieldInviteId2024}/link?=null", stringContent);
+                                            var getInviteLink = await client.PostAsync($"{SignNowBaseUrl}/v2/documents/{documentId}/embedded-invites/{newFieldInviteId}/link?=null", stringContent);
 
                                             var getInviteLinkResult = await getInviteLink.Content.ReadAsStringAsync();
                                             if (getInviteLink.IsSuccessStatusCode)
@@ -1013,7 +1008,7 @@ namespace Briletro.Repo.PaymentRepositories
 
                                 getClient = await dbcon.GuestUserLists.FirstOrDefaultAsync(x => x.StaffId == newRequest.ActionModel.AddedByUser && x.ClientId == getClient.ClientId);
 
-                                if (newRequest.ActionModel != null && getClient != null)
+                                if (getClient != null)
                                 {
                                     Briletro.Data.Models.Action newAction = new Briletro.Data.Models.Action
                                     {
@@ -1177,14 +1172,14 @@ namespace Briletro.Repo.PaymentRepositories
                     client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue("en-US"));
 
                     // ... Add a Basic Authentication Header.
-                    byte[] getString = Encoding.UTF8.GetBytes(PaypalClientID + ":" + PaypalSecretKey);
-                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(getString));
+                    byte[] credentialBytes = Encoding.UTF8.GetBytes(PaypalClientID + ":" + PaypalSecretKey);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(credentialBytes));
 
-                    var dict = new List<KeyValuePair<string, string>>();
-                    dict.Add(new KeyValuePair<string, string>("grant_type", "client_credentials"));
+                    var formFields = new List<KeyValuePair<string, string>>();
+                    formFields.Add(new KeyValuePair<string, string>("grant_type", "client_credentials"));
 
                     //... Use the client to get the response.
-                    HttpResponseMessage response = await client.PostAsync(TokenUrl, new FormUrlEncodedContent(dict));
+                    HttpResponseMessage response = await client.PostAsync(TokenUrl, new FormUrlEncodedContent(formFields));
 
                     //...Read the string.
                     var result = await response.Content.ReadAsStringAsync();
@@ -1224,7 +1219,7 @@ namespace Briletro.Repo.PaymentRepositories
                                             AmountWithBreakdown = new AmountWithBreakdown()
                                             {
                                                 CurrencyCode = "USD",
-                                                Value = $"{objModel.PaymentAmount.ToString("0.00")}"
+                                                Value = objModel.PaymentAmount.ToString("0.00")
                                             },
                                             ReferenceId = $"{objModel.InvoiceId}"
                                         }
