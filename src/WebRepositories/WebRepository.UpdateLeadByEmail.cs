@@ -33,7 +33,7 @@ namespace Briletro.Repo.WebRepositories
                 {
                     // Only a "user.closed" event that carries both a chat user id and an e-mail is
                     // handled; any other payload commits nothing.
-                    if (objModel != null && objModel?.data?.id != null && objModel?.event_type == "user.closed" && objModel?.data.email != null)
+                    if (objModel != null && objModel.data?.id != null && objModel.event_type == "user.closed" && objModel.data.email != null)
                     {
                         // Several leads can share one e-mail; ordering by Id descending picks the
                         // most recently created one.
@@ -51,7 +51,7 @@ namespace Briletro.Repo.WebRepositories
                             var limit = 100;
                             var offset = 0;
                             bool hasMoreMessages = true;
-                            var singelzenMessages = string.Empty;
+                            var transcript = string.Empty;
                             while (hasMoreMessages)
                             {
                                 // Pages of 100: offset runs 0, 100, 200 and so on until a page
@@ -77,13 +77,13 @@ namespace Briletro.Repo.WebRepositories
                                                     // Visitor lines are named after the lead, not the
                                                     // chat sender, and names and bodies are HTML-encoded
                                                     // so they cannot break the tag layout.
-                                                    singelzenMessages = singelzenMessages + "<name>" + WebUtility.HtmlEncode(updateLead.LeadName) + "</name><message>" + WebUtility.HtmlEncode(item.body) + "</message><time>" + Convert.ToDateTime(item.created_at) + "</time>" + "<type>user</type>" + '\n';
+                                                    transcript = transcript + "<name>" + WebUtility.HtmlEncode(updateLead.LeadName) + "</name><message>" + WebUtility.HtmlEncode(item.body) + "</message><time>" + Convert.ToDateTime(item.created_at) + "</time>" + "<type>user</type>" + '\n';
                                                 }
                                                 else
                                                 {
                                                     // Staff lines use the sender's forename and surname
                                                     // from the message itself.
-                                                    singelzenMessages = singelzenMessages + "<name>" + WebUtility.HtmlEncode(item.sender.forename + " " + item.sender.surname) + "</name><message>" + WebUtility.HtmlEncode(item.body) + "</message><time>" + Convert.ToDateTime(item.created_at) + "</time>" + "<type>staff</type>" + '\n';
+                                                    transcript = transcript + "<name>" + WebUtility.HtmlEncode(item.sender.forename + " " + item.sender.surname) + "</name><message>" + WebUtility.HtmlEncode(item.body) + "</message><time>" + Convert.ToDateTime(item.created_at) + "</time>" + "<type>staff</type>" + '\n';
                                                 }
                                             }
                                         }
@@ -111,7 +111,7 @@ namespace Briletro.Repo.WebRepositories
                             {
                                 // The transcript is rebuilt from the first page each time, so
                                 // replacing the message keeps it complete.
-                                checkLastInteraction.Message = singelzenMessages;
+                                checkLastInteraction.Message = transcript;
                                 dbcon.LeadInteractions.Update(checkLastInteraction);
                             }
                             else
@@ -121,7 +121,7 @@ namespace Briletro.Repo.WebRepositories
                                     Type = "manual",
                                     LeadId = updateLead.Id,
                                     Labels = 3,
-                                    Message = singelzenMessages,
+                                    Message = transcript,
                                     File = string.Empty,
                                     Status = 1,
                                     CreatedBy = objModel.data.id,

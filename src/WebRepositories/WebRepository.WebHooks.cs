@@ -182,15 +182,15 @@ namespace Briletro.Repo.WebRepositories
 					newLead.LanguageName = languageMap.ContainsKey(lang) ? languageMap[lang].name : "English";
 					newLead.Phone1 = phone;
 					newLead.Phone2 = string.Empty;
-					newLead.Email = objModel?.data?.email ?? email;
+					newLead.Email = objModel.data.email ?? email;
 					newLead.EventId = 0;
 					newLead.LeadSource = 1;
 
 					// The order of these checks decides the source. "gclid" and "GoogleAds" are
 					// tested before plain "google", so a URL with "google.com?gclid=x" gets 17,
 					// not 1.
-					string lastUrl = objModel?.data.last_url;
-					if (string.IsNullOrWhiteSpace(objModel?.data.last_url))
+					string lastUrl = objModel.data.last_url;
+					if (string.IsNullOrWhiteSpace(lastUrl))
 					{
 						newLead.LeadSource = 1;
 					}
@@ -244,7 +244,7 @@ namespace Briletro.Repo.WebRepositories
 					}
 					// If no office has this exact name, FirstOrDefaultAsync returns 0, so Office
 					// is stored as "0".
-					newLead.Office = (await dbcon.Offices.Where(_ => _.Name == newLead.City).Select(_ => _.Id).FirstOrDefaultAsync()).ToString() ?? "0";
+					newLead.Office = (await dbcon.Offices.Where(_ => _.Name == newLead.City).Select(_ => _.Id).FirstOrDefaultAsync()).ToString();
 					newLead.LeadStaff = 0;
 					newLead.LeadAgent = String.Empty;
 					newLead.LeadSourceDetail = "Chat";
@@ -349,7 +349,7 @@ namespace Briletro.Repo.WebRepositories
 							}
 							// The office photo takes precedence. The brand logo is used only when
 							// Photo is null.
-							logo = office.Office.Photo != null ? office.Office.Photo ?? "" : office.Brand.Logo ?? "";
+							logo = office.Office.Photo ?? office.Brand.Logo ?? "";
 							// The sender address and name follow the office's brand. They keep the
 							// Caldetia defaults when no office row is found.
 							if (office.Office.BrandId == 1)
@@ -370,8 +370,7 @@ namespace Briletro.Repo.WebRepositories
 						}
 						foreach (var i in notifyToStaff)
 						{
-							var htmlTemplate = await System.IO.File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "EmailTemplate", "new_email_template.html"));
-							var emailBody = htmlTemplate;
+							var emailBody = await System.IO.File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "EmailTemplate", "new_email_template.html"));
 							var staffData = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == i);
 							if (staffData != null)
 							{
@@ -505,10 +504,6 @@ namespace Briletro.Repo.WebRepositories
 							objEmailAdmin.MsgBody = emailBodyAdmin;
 							await mailRepository.Execute(objEmailAdmin);
 						}
-						notifyToStaff = null;
-						emailId = null;
-						senderName = null;
-						logo = null;
 					}
 					if (newLead.Type == 3 && newLead.LeadFor == "franchise")
 					{
@@ -517,13 +512,12 @@ namespace Briletro.Repo.WebRepositories
 						notifyToStaff = await dbcon.Staff
 						.Where(_ => _.BrandId == newLead.BrandId.ToString() && _.Role != 5 && _.Type != "4" && _.Type != "5" && _.Status == 1 && _.IsDelete == "n")
 						.Select(_ => _.Id).ToListAsync();
-						var staffId = await dbcon.Staff.Where(_ => _.Role == 0 && _.Type == "1" && _.Status == 1 && _.IsDelete == "n").Select(_ => _.Id).ToListAsync();
+						var staffIds = await dbcon.Staff.Where(_ => _.Role == 0 && _.Type == "1" && _.Status == 1 && _.IsDelete == "n").Select(_ => _.Id).ToListAsync();
 						// The two lists are joined without duplicates. Someone in both gets one
 						// e-mail and one notification.
-						foreach (var i in notifyToStaff.Union(staffId).ToList())
+						foreach (var i in notifyToStaff.Union(staffIds).ToList())
 						{
-							var htmlTemplate = await System.IO.File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "EmailTemplate", "new_email_template.html"));
-							var emailBody = htmlTemplate;
+							var emailBody = await System.IO.File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "EmailTemplate", "new_email_template.html"));
 							var staffData = await dbcon.Staff.FirstOrDefaultAsync(_ => _.Id == i);
 							if (staffData != null)
 							{
@@ -551,7 +545,7 @@ namespace Briletro.Repo.WebRepositories
 										else if (key == "total_amount" && dataFields.ContainsKey("total_amount"))
 											displayValue = $"${Convert.ToDecimal(dataFields["total_amount"]):N2}";
 										else
-											displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
+											displayValue = WebUtility.HtmlEncode(key is "email" or "URL" ? value : CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value));
 
 										tableContent.AppendLine($"<td>{displayValue}</td>");
 									}
@@ -646,8 +640,6 @@ namespace Briletro.Repo.WebRepositories
 						objEmailAdmin.Subject = "Notification: New Office Lead Received - " + fullName;
 						objEmailAdmin.MsgBody = emailBodyAdmin;
 						await mailRepository.Execute(objEmailAdmin);
-						notifyToStaff = null;
-						staffId = null;
 					}
 					// The notifications and the interaction are written in the second SaveChanges,
 					// inside the same transaction as the lead.

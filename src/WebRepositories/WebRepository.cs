@@ -183,7 +183,7 @@ public partial class WebRepository : IWebRepository
     /// </summary>
     public Service CreateService(Service service, decimal stateRetailPrice, string stateName, int stateId)
     {
-        Service newService = new Service()
+        return new Service()
         {
             StateRetailPrice = stateRetailPrice,
             StateId = stateId,
@@ -224,8 +224,6 @@ public partial class WebRepository : IWebRepository
             LeafcloudBusinessFolderAssociateId = service.LeafcloudBusinessFolderAssociateId,
             LeafcloudIndividualFolderAssociateId = service.LeafcloudIndividualFolderAssociateId
         };
-
-        return newService;
     }
     /// <summary>
     /// The returned stream is not disposed here, so the caller owns it and must dispose it.
