@@ -38,8 +38,8 @@ namespace Briletro.Repo.HelperModels.SignInHelpers
             };
             // Only the PROD row for the brand is used. If several match, the first one returned
             // wins.
-            var refreshToken = await dbcon.SignnowConfigurations.FirstOrDefaultAsync(_ => _.BrandName == brandName && _.EnvType == "PROD");
-            if (refreshToken != null)
+            var signnowConfig = await dbcon.SignnowConfigurations.FirstOrDefaultAsync(_ => _.BrandName == brandName && _.EnvType == "PROD");
+            if (signnowConfig != null)
             {
 
                 // Perform the HTTP POST request with form data to get the access token
@@ -47,12 +47,12 @@ namespace Briletro.Repo.HelperModels.SignInHelpers
                 var content = new FormUrlEncodedContent(new Dictionary<string, string>
                     {
                         { "grant_type", "refresh_token" },
-                        { "refresh_token", refreshToken.RefreshToken }
+                        { "refresh_token", signnowConfig.RefreshToken }
                     });
 
                 // A blank refresh token is rejected before the request is sent, so a config row
                 // with no token throws instead of returning empty.
-                if (string.IsNullOrEmpty(refreshToken?.RefreshToken)) throw new InvalidOperationException("Refresh token not found.");
+                if (string.IsNullOrEmpty(signnowConfig.RefreshToken)) throw new InvalidOperationException("Refresh token not found.");
                 var requestMessage = new HttpRequestMessage(HttpMethod.Post, url)
                 {
                     Content = content
@@ -75,12 +75,9 @@ namespace Briletro.Repo.HelperModels.SignInHelpers
                         // next call from using a token that is no longer valid.
                         if (jsonResponse.ContainsKey("refresh_token"))
                         {
-                            if (refreshToken != null)
-                            {
-                                refreshToken.RefreshToken = jsonResponse["refresh_token"];
-                                dbcon.SignnowConfigurations.Update(refreshToken);
-                                await dbcon.SaveChangesAsync();
-                            }
+                            signnowConfig.RefreshToken = jsonResponse["refresh_token"];
+                            dbcon.SignnowConfigurations.Update(signnowConfig);
+                            await dbcon.SaveChangesAsync();
                         }
                         return new Dictionary<string, string>
                         {

@@ -20,14 +20,6 @@ namespace Briletro.Repo.HelperModels.TokenHelper
             string fullName = ObjModel.FirstName + " " + (ObjModel.MiddleName == null ? "" : ObjModel.MiddleName + " ") + ObjModel.LastName;
             var tokenHandler = new JwtSecurityTokenHandler();
             var key = Encoding.UTF8.GetBytes(configure["Jwt:Key"]);
-            // This identity is built but never used; the token takes its claims from claimsArray
-            // below.
-            var tokenDescriptor = new ClaimsIdentity(new Claim[]
-           {
-                new Claim(ClaimTypes.Role, ObjModel.Type),
-                new Claim(ClaimTypes.Name, fullName),
-                new Claim(ClaimTypes.Email, ObjModel.User)
-           });
             var claimsArray = new Claim[]{
                                          new Claim(ClaimTypes.Role, ObjModel.Type),
                                          new Claim(ClaimTypes.Name, fullName),
